@@ -1,0 +1,72 @@
+// Stand-in for ADODB, the host's recordset library (see README.md): an in-memory Recordset with just
+// the members that the viewer's conversion to and from DataTable calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ADODB
+{
+    public enum DataTypeEnum { adInteger = 3, adSingle = 4, adDouble = 5, adDate = 7, adBoolean = 11, adVariant = 12, adVarWChar = 202, adLongVarWChar = 203 }
+
+    public class Field
+    {
+        private readonly Recordset owner;
+        internal Field(Recordset owner, string name, DataTypeEnum type) { this.owner = owner; Name = name; Type = type; }
+        public string Name { get; }
+        public DataTypeEnum Type { get; }
+
+        /// <summary>The value in the current record.</summary>
+        public object Value
+        {
+            get => owner.Current[Name];
+            set => owner.Current[Name] = value;
+        }
+    }
+
+    public class Fields : IEnumerable
+    {
+        private readonly Recordset owner;
+        private readonly List<Field> fields = new List<Field>();
+        internal Fields(Recordset owner) { this.owner = owner; }
+
+        public int Count => fields.Count;
+        public Field this[int index] => fields[index];
+        public Field this[string name] => fields.First(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+        public void Append(string name, DataTypeEnum type, int definedSize = 0) => fields.Add(new Field(owner, name, type));
+        public IEnumerator GetEnumerator() => fields.GetEnumerator();
+    }
+
+    public class Recordset
+    {
+        private readonly List<Dictionary<string, object>> records = new List<Dictionary<string, object>>();
+        private int position;
+
+        public Recordset() { Fields = new Fields(this); }
+
+        public Fields Fields { get; }
+        public int RecordCount => records.Count;
+        public bool EOF => position >= records.Count;
+
+        internal Dictionary<string, object> Current
+        {
+            get
+            {
+                if (EOF) throw new InvalidOperationException("Either BOF or EOF is True, or the current record has been deleted.");
+                return records[position];
+            }
+        }
+
+        public void Open() => position = 0;
+
+        public void AddNew()
+        {
+            records.Add(new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase));
+            position = records.Count - 1;
+        }
+
+        public void Update() { }
+        public void MoveFirst() => position = 0;
+        public void MoveNext() => position++;
+    }
+}
