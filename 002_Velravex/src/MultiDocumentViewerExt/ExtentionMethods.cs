@@ -345,7 +345,7 @@ namespace MultiDocumentViewerExt
         /// Replaces each listed character with "#code;", its decimal code. Example: '&amp;' becomes
         /// "#38;".
         /// </summary>
-        public static string Sanatize(this string input, string chars)
+        public static string Sanatize(this string input, string chars = "&=")
         {
             for (int i = 0; i < chars.Length; i++)
             {
