@@ -1,6 +1,13 @@
 using ADODB;
+using Ionic.Zip;
+using MultiDocumentViewer;
+using System;
 using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 namespace AccessPDFViewer
 {
@@ -211,5 +218,280 @@ namespace AccessPDFViewer
 
 
 
+    }
+
+    /// <summary>
+    /// The host's multi-document viewer: every ICOMCallable member is carried out by the inner
+    /// MultiDocViewer, whose events are relayed to the host as IUserControlEvents.
+    /// </summary>
+    [ComVisible(true)]
+    [Guid("5d0c3f8e-2a71-4b0e-9c43-7f2b8e61a9d4")]
+    [ProgId("AccessPDFViewer.AccessUserControl")]
+    [ClassInterface(ClassInterfaceType.None)]
+    [ComSourceInterfaces(typeof(IUserControlEvents))]
+    public class AccessUserControl : UserControl, ICOMCallable
+    {
+        public delegate void FileListEventHandler(string FileName, int MouseButton, string selectedFiles);
+        public delegate void PDFPageEventHandler(int PageNumber);
+        public delegate void NewFileCreatedHandler(string FileName, bool Selected);
+        public delegate void HTMLCommandEventHandler(string Command);
+        public delegate void RequestedActionEventHandler(string Key, string ValueString);
+
+        public event FileListEventHandler OnFilelistClick;
+        public event PDFPageEventHandler OnPDFPageChange;
+        public event NewFileCreatedHandler OnNewFileCreated;
+        public event FileListEventHandler OnFileImageClick;
+        public event HTMLCommandEventHandler OnHTMLCommand;
+        public event RequestedActionEventHandler OnRequestAction;
+
+        private readonly MultiDocViewer viewer;
+
+        public AccessUserControl()
+        {
+            viewer = new MultiDocViewer() { Name = "multiDocViewer", Dock = DockStyle.Fill };
+            // A handler's exception never reaches the viewer that raised the event.
+            viewer.OnFileListClick += (f, b, s) => Relay(() => OnFilelistClick?.Invoke(f, b, s));
+            viewer.OnPDFPageChange += p => Relay(() => OnPDFPageChange?.Invoke(p));
+            viewer.OnNewFileCreated += (f, s) => Relay(() => OnNewFileCreated?.Invoke(f, s));
+            viewer.OnFileImageClick += (f, b, s) => Relay(() => OnFileImageClick?.Invoke(f, b, s));
+            viewer.OnHTMLCommand += c => Relay(() => OnHTMLCommand?.Invoke(c));
+            viewer.OnRequestAction += (k, v) => Relay(() => OnRequestAction?.Invoke(k, v));
+            this.Controls.Add(viewer);
+        }
+
+        private static void Relay(Action raise)
+        {
+            try
+            {
+                raise();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public bool PrintDocument() => viewer.PrintDocument();
+        public bool SaveDocument(string fileName) => viewer.SaveDocument(fileName);
+        public void ClearFileList() => viewer.ClearFileList();
+
+        public bool AddFileToList(string Title, string Key, string FileName, string Contents, int Status = 0, string mime = "file", int Index = 0, bool pinned = false, string parent = "", string aansturing = "", string password = "")
+        {
+            return viewer.AddFileToList(Title, Key, FileName, Contents, Status, mime, Index, pinned, parent, aansturing, password);
+        }
+
+        public void ZetStatus(string Title, int Status, string parent = "") => viewer.SetStatus(Title, Status, parent);
+        public void SetPinned(string reference, bool pinnedStatus, string parent = "") => viewer.SetPinned(reference, pinnedStatus, parent);
+        public bool GetPinStatus(string reference, string parent = "") => viewer.GetPinStatus(reference, parent);
+        public bool RemoveFromList(string Title, string parent = "") => viewer.RemoveFromList(Title);
+        public void CloseDocument() => viewer.CloseDocument();
+        public string CombinePDFs(string[] references, string safeFileName) => viewer.CombinePDFs(references, safeFileName);
+        public void MoveItem(string reference, int direction, string parent = "") => viewer.MoveItem(reference, direction, parent);
+        public int UnzipFile(string reference, string pathToSafe, string parent = "") => viewer.UnzipFile(reference, pathToSafe, parent);
+        public string ZipItems(string[] references, string pathToSafe, string velraVexPassword) => viewer.ZipItems(references, pathToSafe, velraVexPassword);
+        public string GetContents(string reference, string parent = "") => viewer.GetContents(reference, parent);
+
+        public bool PrintPDFDocument(string pdfFile, string printerName = null, bool duplex = false, string defaultTray = null, string firstPageTray = null)
+        {
+            return viewer.PrintPDFDocument(pdfFile, printerName, duplex, defaultTray, firstPageTray);
+        }
+
+        public bool PrintHTMLDocument(string html, string header1, string header2, string footer1, string footer2, string printerName = null, bool duplex = true, string defaultTray = null, string firstPageTray = null)
+        {
+            return viewer.PrintHTMLDocument(html, header1, header2, footer1, footer2, printerName, duplex, defaultTray, firstPageTray);
+        }
+
+        public void ResizeThis(int width, int height, int factor = 1)
+        {
+            this.UpdateBounds(this.Left, this.Top, width / factor, height / factor);
+            this.SetBounds(0, 0, width / factor + 1, height / factor + 1, BoundsSpecified.Size);
+        }
+
+        public void SetMargins(float TopCm, float BottomCm, float LeftCm, float RightCm)
+        {
+            viewer.DocMargins = new float[] { TopCm, BottomCm, LeftCm, RightCm };
+        }
+
+        public bool HTMLToPDFDocument(string html, string filename, string header1 = "", string footer1 = "", string header2 = "", string footer2 = "", string toolPath = "")
+        {
+            return viewer.HTMLToPDFDocument(html, ref filename, header1, footer1, header2, footer2, toolPath);
+        }
+
+        public bool RemoveFromParent(string parent) => viewer.RemoveFromParent(parent);
+        public void SetReference(string reference) => viewer.SetReference(reference);
+        public string Ping() => "Pong";
+        public string GetFileName(string Key) => viewer.GetFileName(Key);
+        public string GetTitle(string Key) => viewer.GetTitle(Key);
+        public void RS_AddFiles(Recordset rsFiles) => viewer.RS_AddFiles(ToDataTable(rsFiles));
+        public Recordset RS_GetAll() => ToRecordset(viewer.RS_GetAll());
+        public Recordset RS_GetSelected() => ToRecordset(viewer.RS_GetSelected());
+
+        public bool RS_SetAllFiles(Recordset value)
+        {
+            viewer.RS_SetAll(ToDataTable(value));
+            return true;
+        }
+
+        public bool IsChild(string reference = "") => viewer.IsChild(reference);
+        public void GoBack() => viewer.GoBack();
+        public bool CanGoBack() => viewer.CanGoBack();
+        public string ConvertHTMLEmbedded(string html, string filedir) => viewer.ConvertHTMLEmbedded(html, filedir);
+        public bool DoeRequestAction(string Key, string ValueString) => viewer.DoeRequestAction(Key, ValueString);
+
+        public string ContentToZip(string pathToSafe, string fileName, string velraVexPassword, string mime = "file", string content = "", string ocrText = "")
+        {
+            return viewer.ContentToZip(pathToSafe, fileName, velraVexPassword, mime, content, ocrText);
+        }
+
+        public string CombineFiles(string[] fileNames, string safeFileName) => viewer.CombineFiles(fileNames, safeFileName);
+
+        /// <summary>
+        /// Writes the file into a password-protected .2wk zip; returns the zip's path, or "fout: ...".
+        /// </summary>
+        public string FileTo2wk(string zipfile, string fileToSave, string password)
+        {
+            try
+            {
+                using (ZipFile zip = new ZipFile())
+                {
+                    zip.Password = password;
+                    zip.AddFile(fileToSave, "");
+                    zip.Save(zipfile);
+                }
+                return zipfile;
+            }
+            catch (Exception e)
+            {
+                return "fout: " + e.Message;
+            }
+        }
+
+        /// <summary>
+        /// Extracts the .2wk's entry into the folder pathToSave; returns the file's path, or "fout: ...".
+        /// </summary>
+        public string FileFrom2wk(string zipFile, string pathToSave, string password)
+        {
+            try
+            {
+                using (ZipFile zip = ZipFile.Read(zipFile))
+                {
+                    zip.Password = password;
+                    ZipEntry entry = zip.First();
+                    Directory.CreateDirectory(pathToSave);
+                    string target = Path.Combine(pathToSave, Path.GetFileName(entry.FileName));
+                    using (FileStream fs = File.Create(target))
+                    {
+                        entry.Extract(fs);
+                    }
+                    return target;
+                }
+            }
+            catch (Exception e)
+            {
+                return "fout: " + e.Message;
+            }
+        }
+
+        public bool Save() => viewer.Save();
+        public string TextFromPdf(string fileName) => viewer.TextFromPdf(fileName);
+        public int GetPageCount(string fileName) => viewer.GetPageCount(fileName);
+        public string GetPageText(string fileName, int page) => viewer.GetPageText(fileName, page);
+        public string GenerateDocument(string TemplateFile, Dictionary<string, object> dict, string fileName) => viewer.GenerateDocument(TemplateFile, dict, fileName);
+        public string GetSelectedContent() => viewer.GetSelectedContent();
+        public string GetFileKey(int index) => viewer.GetFileKey(index);
+        public string UnzipRealFile(string zipFileName, string pathToSafe, string onlyThese = "") => viewer.UnzipRealFile(zipFileName, pathToSafe, onlyThese);
+        public string ZipRealFile(string filesToZip, string pathAndNameToSafe) => viewer.ZipRealFile(filesToZip, pathAndNameToSafe);
+        public string CreateDocumentFromHtml(string filename, string html) => viewer.CreateDocumentFromHtml(filename, html);
+        public string GetHtmlFromDocument(string filename) => viewer.GetHtmlFromDocument(filename);
+        public string GetClipboardFiles(string baseFolder) => viewer.GetClipboardFiles(baseFolder);
+
+        public int MaxItems { get => viewer.MaxItems; set => viewer.MaxItems = value; }
+        public int DefaultStatus { get => viewer.DefaultStatus; set => viewer.DefaultStatus = value; }
+        public string ChildIndicator { get => viewer.ChildIndicator; set => viewer.ChildIndicator = value; }
+        public string SelectedColor { get => viewer.SelectedColor; set => viewer.SelectedColor = value; }
+        public bool EventsAllowed { get => viewer.EventsAllowed; set => viewer.EventsAllowed = value; }
+        public string ContextMenus { get => viewer.ContextMenus; set => viewer.ContextMenus = value; }
+        public bool DetectImageClick { get => viewer.DetectImageClick; set => viewer.DetectImageClick = value; }
+        public bool MultiSelect { get => viewer.MultiSelect; set => viewer.MultiSelect = value; }
+        public bool ListVisible { get => viewer.ListVisible; set => viewer.ListVisible = value; }
+        public int ListBoxWidth { get => viewer.ListBoxWidth; set => viewer.ListBoxWidth = value; }
+        public bool ReadOnly { get => viewer.ReadOnly; set => viewer.ReadOnly = value; }
+        public string SelectedReference { get => viewer.SelectedReference; set => viewer.SelectedReference = value; }
+        public int SelectedIndex { get => viewer.SelectedIndex; set => viewer.SelectedIndex = value; }
+        public string[] SelectedItems => viewer.SelectedItems;
+        public int ListCount => viewer.ListCount;
+        public int SelectedCount => viewer.SelectedCount;
+        public int PageNumber => viewer.PageNumber;
+        public bool LandScape { get => viewer.LandScape; set => viewer.LandScape = value; }
+        public bool A3 { get => viewer.A3; set => viewer.A3 = value; }
+        public float[] DocMargins { get => viewer.DocMargins; set => viewer.DocMargins = value; }
+        public string ZwkPassword { get => viewer.ZwkPassword; set => viewer.ZwkPassword = value; }
+
+        /// <summary>
+        /// A recordset as the viewer's table: a column per field, a row per record. Fields named
+        /// after a column of the viewer's own rows take that column's type.
+        /// </summary>
+        private static DataTable ToDataTable(Recordset rs)
+        {
+            DataTable schema = new MultiDocumentViewer.FileInfo().ToDataRow("").Table;
+            DataTable table = new DataTable();
+            foreach (Field field in rs.Fields)
+            {
+                table.Columns.Add(field.Name, schema.Columns.Contains(field.Name) ? schema.Columns[field.Name].DataType : typeof(object));
+            }
+            if (rs.RecordCount == 0)
+            {
+                return table;
+            }
+            for (rs.MoveFirst(); !rs.EOF; rs.MoveNext())
+            {
+                DataRow row = table.NewRow();
+                foreach (DataColumn column in table.Columns)
+                {
+                    object value = rs.Fields[column.ColumnName].Value;
+                    row[column] = value == null || value is DBNull ? DBNull.Value
+                        : column.DataType.IsEnum ? Enum.ToObject(column.DataType, Convert.ToInt32(value))
+                        : column.DataType == typeof(object) ? value
+                        : Convert.ChangeType(value, column.DataType);
+                }
+                table.Rows.Add(row);
+            }
+            return table;
+        }
+
+        /// <summary>The viewer's table as a recordset, "Key" first; an empty list gives no records.</summary>
+        private static Recordset ToRecordset(DataTable table)
+        {
+            Recordset rs = new Recordset();
+            DataTable source = table ?? new MultiDocumentViewer.FileInfo().ToDataRow("").Table.Clone();
+            foreach (DataColumn column in source.Columns)
+            {
+                rs.Fields.Append(column.ColumnName, FieldType(column.DataType), 255);
+            }
+            rs.Open();
+            foreach (DataRow row in source.Rows)
+            {
+                rs.AddNew();
+                foreach (DataColumn column in source.Columns)
+                {
+                    rs.Fields[column.ColumnName].Value = row[column] is Enum e ? Convert.ToInt32(e) : row[column];
+                }
+                rs.Update();
+            }
+            if (rs.RecordCount > 0)
+            {
+                rs.MoveFirst();
+            }
+            return rs;
+        }
+
+        private static DataTypeEnum FieldType(Type type)
+        {
+            if (type == typeof(string)) return DataTypeEnum.adVarWChar;
+            if (type == typeof(int) || type.IsEnum) return DataTypeEnum.adInteger;
+            if (type == typeof(bool)) return DataTypeEnum.adBoolean;
+            if (type == typeof(DateTime)) return DataTypeEnum.adDate;
+            if (type == typeof(float)) return DataTypeEnum.adSingle;
+            return DataTypeEnum.adVariant;
+        }
     }
 }
