@@ -93,6 +93,7 @@ namespace MultiDocumentViewer
             this.imageListBoxControl1.Size = new System.Drawing.Size(168, 417);
             this.imageListBoxControl1.TabIndex = 2;
             this.imageListBoxControl1.DrawItem += new DevExpress.XtraEditors.ListBoxDrawItemEventHandler(this.imageListBoxControl1_DrawItem);
+            this.imageListBoxControl1.SelectedIndexChanged += new System.EventHandler(this.imageListBoxControl1_SelectedIndexChanged);
             this.imageListBoxControl1.MouseClick += new System.Windows.Forms.MouseEventHandler(this.ImageListBoxControl1_MouseClick);
             // 
             // imageList1

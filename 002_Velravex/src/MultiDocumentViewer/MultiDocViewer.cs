@@ -740,11 +740,9 @@ namespace MultiDocumentViewer
             if (docToPrint.PrinterSettings.CanDuplex)
             {
                 docToPrint.PrinterSettings.Duplex = printDuplex ? Duplex.Vertical : Duplex.Simplex;
-                // The value is read from docToPrint2, whose duplex setting has not been assigned
-                // at this point. For example, a 5-page document printed with vertical duplex gives
-                // p1pages = 2, so pages 1–2 go to the first tray and pages 3–5 go to the default
-                // tray.
-                p1pages = (docToPrint2.PrinterSettings.Duplex == Duplex.Vertical ? Math.Min(processor.Document.Pages.Count, 2) : 1);
+                // For example, a 5-page document printed with vertical duplex gives p1pages = 2, so
+                // pages 1–2 go to the first tray and pages 3–5 go to the default tray.
+                p1pages = (docToPrint.PrinterSettings.Duplex == Duplex.Vertical ? Math.Min(processor.Document.Pages.Count, 2) : 1);
             }
 
             // Trays are matched by display name. If no tray has that name, the printer's default
@@ -917,12 +915,12 @@ namespace MultiDocumentViewer
                 case 3:
                     using (RichEditDocumentServer xdoc = new RichEditDocumentServer())
                     {
-                        DocumentImage image = xdoc.Document.Images.Append(pictureEdit1.Image);
+                        DocumentImage image = xdoc.Document.Images.Append(pictureEdit1.ImageSource);
                         xdoc.Document.Sections[0].Page.Width = image.Size.Width + xdoc.Document.Sections[0].Margins.Left + xdoc.Document.Sections[0].Margins.Right;
                         xdoc.Document.Sections[0].Page.Height = image.Size.Height + xdoc.Document.Sections[0].Margins.Top + xdoc.Document.Sections[0].Margins.Bottom;
                         xdoc.ExportToPdf(fileName);
                     }
-                    return false;
+                    return true;
                 case 5:
                     try
                     {
@@ -1070,7 +1068,7 @@ namespace MultiDocumentViewer
                         // The image is loaded into the picture editor first, and the image
                         // appended to the document is taken from there.
                         pictureEdit1.ImageSource = Image.FromStream(new MemoryStream(a));
-                        DocumentImage image = xdoc.Document.Images.Append(pictureEdit1.Image);
+                        DocumentImage image = xdoc.Document.Images.Append(pictureEdit1.ImageSource);
 
                         // The page size is the image size plus the section margins, so the whole
                         // image fits on one page.
@@ -1583,6 +1581,35 @@ namespace MultiDocumentViewer
             }
         }
 
+        /// <summary>
+        /// Puts the editing ribbon above an editable text or spreadsheet document, with its
+        /// quick-access layout restored from richeditQA.xml / SpreadSheetQA.xml; a read-only
+        /// document gets none.
+        /// </summary>
+        private void AddToolBox()
+        {
+            Panel panel = viewType == 4 ? spreadSheetPanel : richEditPanel;
+            foreach (RibbonControl old in panel.Controls.OfType<RibbonControl>().ToList())
+            {
+                panel.Controls.Remove(old);
+                old.Dispose();
+            }
+            if (viewType == 4 ? spreadsheetControl1.ReadOnly : richEditControl1.ReadOnly)
+            {
+                return;
+            }
+            RibbonControl ribbon = viewType == 4 ? spreadsheetControl1.CreateRibbon() : richEditControl1.CreateRibbon();
+            string layout = viewType == 4 ? "SpreadSheetQA.xml" : "richeditQA.xml";
+            loadingToolbar = true;
+            panel.Controls.Add(ribbon);
+            if (File.Exists(layout))
+            {
+                ribbon.Toolbar.RestoreLayoutFromXml(layout);
+            }
+            loadingToolbar = false;
+            ribbon.Toolbar.LinksChanged += (sender, e) => Toolbar_LinksChanged(e);
+        }
+
         private void Toolbar_LinksChanged(System.ComponentModel.CollectionChangeEventArgs e)
         {
             if (!loadingToolbar)
@@ -1919,10 +1946,7 @@ namespace MultiDocumentViewer
                 List<string> selecteditems = new List<string>();
                 foreach (ImageListBoxItem ili in imageListBoxControl1.SelectedItems)
                 {
-                    // FileDict is looked up by the row's display text, not its Tag. This only
-                    // finds items whose title equals their key; child titles carry ChildIndicator
-                    // and never match.
-                    selecteditems.Add(FileDict[ili.Value.ToString()].Contents);
+                    selecteditems.Add(FileDict[ili.Tag.ToString()].Contents);
                 }
                 return selecteditems.ToArray();
             }
@@ -3382,7 +3406,7 @@ namespace MultiDocumentViewer
             }
             else
             {
-                string record = "action=htmptopdf&filename=" + webBrowser1.Document.Url.LocalPath.Sanatize();
+                string record = "action=htmltopdf&filename=" + webBrowser1.Document.Url.LocalPath.Sanatize();
                 OnRequestAction?.Invoke(SelectedReference, record);
             }
         }
@@ -3466,7 +3490,7 @@ namespace MultiDocumentViewer
                         // The mime type is taken from the extension. For example, "x.png" gives
                         // "image/png".
                         string mimetype = "image/" + Path.GetExtension(imgsrc).Substring(1);
-                        retval = retval.Replace(m.Groups[0].Value, "data:" + mimetype + ";base64," + filedata);
+                        retval = retval.Replace(m.Groups[1].Value, "data:" + mimetype + ";base64," + filedata);
                         result = "1";
                     }
                 }
