@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.ViewInfo;
@@ -101,15 +102,15 @@ namespace DevExpress.XtraEditors
     /// <summary>The rows of the list, kept in step with the ListBox underneath.</summary>
     public class ImageListBoxItemCollection : IEnumerable<ImageListBoxItem>
     {
-        private readonly ListBox owner;
-        internal ImageListBoxItemCollection(ListBox owner) { this.owner = owner; }
+        private readonly ImageListBoxControl owner;
+        internal ImageListBoxItemCollection(ImageListBoxControl owner) { this.owner = owner; }
 
-        public int Count => owner.Items.Count;
-        public ImageListBoxItem this[int index] => (ImageListBoxItem)owner.Items[index];
-        public void Add(ImageListBoxItem item) => owner.Items.Add(item);
-        public void Insert(int index, ImageListBoxItem item) => owner.Items.Insert(index, item);
-        public void RemoveAt(int index) => owner.Items.RemoveAt(index);
-        public void Clear() => owner.Items.Clear();
+        public int Count => owner.BaseItems.Count;
+        public ImageListBoxItem this[int index] => (ImageListBoxItem)owner.BaseItems[index];
+        public void Add(ImageListBoxItem item) => owner.BaseItems.Add(item);
+        public void Insert(int index, ImageListBoxItem item) => owner.KeepSelection(() => owner.BaseItems.Insert(index, item));
+        public void RemoveAt(int index) => owner.KeepSelection(() => owner.BaseItems.RemoveAt(index));
+        public void Clear() => owner.BaseItems.Clear();
 
         public IEnumerator<ImageListBoxItem> GetEnumerator()
         {
@@ -159,6 +160,32 @@ namespace DevExpress.XtraEditors
         }
 
         public new ImageListBoxItemCollection Items { get; }
+        internal ObjectCollection BaseItems => base.Items;
+        private bool keepingSelection;
+
+        /// <summary>
+        /// Rows inserted or removed around the selection leave the same rows selected, as a
+        /// WinForms list does; the selection only changes when a selected row goes.
+        /// </summary>
+        internal void KeepSelection(Action change)
+        {
+            var selected = SelectedItems.Cast<object>().ToList();
+            keepingSelection = true;
+            try
+            {
+                change();
+                ClearSelected();
+                foreach (var item in selected.Where(i => base.Items.Contains(i)))
+                    SetSelected(base.Items.IndexOf(item), true);
+            }
+            finally { keepingSelection = false; }
+            if (selected.Any(i => !base.Items.Contains(i))) OnSelectedIndexChanged(EventArgs.Empty);
+        }
+
+        protected override void OnSelectedIndexChanged(EventArgs e)
+        {
+            if (!keepingSelection) base.OnSelectedIndexChanged(e);
+        }
         public int ItemCount => Items.Count;
         public DevExpress.Utils.AppearanceObject Appearance { get; } = new DevExpress.Utils.AppearanceObject();
         public DevExpress.Utils.AppearanceObject AppearanceHighlight { get; } = new DevExpress.Utils.AppearanceObject();
