@@ -628,8 +628,8 @@ namespace MultiDocumentViewer
 
         public string[] AvailablePrinters()
         {
-            String[] list = new String[PrinterSettings.InstalledPrinters.Count];
-            PrinterSettings.InstalledPrinters.CopyTo(list, 0);
+            // Mono's printer name collection has no CopyTo, so the names are enumerated.
+            String[] list = PrinterSettings.InstalledPrinters.Cast<string>().ToArray();
             return list;
         }
 
