@@ -122,7 +122,7 @@ namespace DevExpress.XtraBars.Ribbon
             ItemLinks.Clear();
             foreach (var name in XElement.Load(fileName).Elements("Item").Select(e => (string)e.Attribute("Name")))
             {
-                var item = ribbon.Items.FirstOrDefault(i => i.Name == name);
+                var item = ribbon.Commands.FirstOrDefault(i => i.Name == name);
                 if (item != null) ItemLinks.Add(item);
             }
         }
@@ -143,24 +143,24 @@ namespace DevExpress.XtraBars.Ribbon
         }
 
         public RibbonQuickAccessToolbar Toolbar { get; }
-        public List<BarItem> Items { get; } = new List<BarItem>();
+        public List<BarItem> Commands { get; } = new List<BarItem>();
 
         internal void AddCommand(string name, string caption, Action action)
         {
             var item = new BarButtonItem { Name = name, Caption = caption };
             item.ItemClick += (s, e) => action();
-            Items.Add(item);
+            Commands.Add(item);
             Rebuild();
         }
 
         private void Rebuild()
         {
-            base.Items.Clear();
+            Items.Clear();
             foreach (var link in Toolbar.ItemLinks)
-                base.Items.Add(Button(link.Item, "Verwijderen van werkbalk Snelle toegang", () => Toolbar.ItemLinks.Remove(link)));
-            if (Toolbar.ItemLinks.Count > 0) base.Items.Add(new ToolStripSeparator());
-            foreach (var item in Items)
-                base.Items.Add(Button(item, "Toevoegen aan werkbalk Snelle toegang", () => Toolbar.ItemLinks.Add(item)));
+                Items.Add(Button(link.Item, "Verwijderen van werkbalk Snelle toegang", () => Toolbar.ItemLinks.Remove(link)));
+            if (Toolbar.ItemLinks.Count > 0) Items.Add(new ToolStripSeparator());
+            foreach (var item in Commands)
+                Items.Add(Button(item, "Toevoegen aan werkbalk Snelle toegang", () => Toolbar.ItemLinks.Add(item)));
         }
 
         private ToolStripButton Button(BarItem item, string menuText, Action menuAction)

@@ -85,11 +85,11 @@ namespace DevExpress.XtraRichEdit
 
         public void LoadDocument(string fileName) => LoadDocument(fileName, DocumentIO.FromExtension(fileName));
 
-        public void LoadDocument(string fileName, DocumentFormat format) => Load(File.ReadAllBytes(fileName), format);
+        public void LoadDocument(string fileName, DocumentFormat format) => Open(File.ReadAllBytes(fileName), format);
 
-        public void LoadDocument(byte[] data) => Load(data, DocumentIO.FromContent(data));
+        public void LoadDocument(byte[] data) => Open(data, DocumentIO.FromContent(data));
 
-        private void Load(byte[] data, DocumentFormat format)
+        private void Open(byte[] data, DocumentFormat format)
         {
             DocumentIO.Load(Document, data, format);
             DocumentLoaded?.Invoke(this, EventArgs.Empty);

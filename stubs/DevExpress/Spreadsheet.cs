@@ -100,17 +100,17 @@ namespace DevExpress.XtraSpreadsheet
             grid.Columns.Clear();
         }
 
-        public void LoadDocument(string fileName) => Load(File.ReadAllBytes(fileName), Path.GetExtension(fileName).TrimStart('.').ToLower());
+        public void LoadDocument(string fileName) => Open(File.ReadAllBytes(fileName), Path.GetExtension(fileName).TrimStart('.').ToLower());
 
         public void LoadDocument(byte[] data)
         {
             string head = Encoding.ASCII.GetString(data, 0, Math.Min(data.Length, 4));
             string kind = head.StartsWith("PK") ? (Encoding.ASCII.GetString(data).Contains("xl/") ? "xlsx" : "ods")
                         : data.Length > 1 && data[0] == 0xD0 && data[1] == 0xCF ? "xls" : "csv";
-            Load(data, kind);
+            Open(data, kind);
         }
 
-        private void Load(byte[] data, string kind)
+        private void Open(byte[] data, string kind)
         {
             string csv = kind == "csv" ? Encoding.UTF8.GetString(data)
                 : Encoding.UTF8.GetString(Tools.Convert(data, kind, "csv", "Text - txt - csv (StarCalc):" + CsvOptions));
