@@ -68,8 +68,15 @@ namespace Clipboard48
                     lindex = index,
                     tymed = ComTypes.TYMED.TYMED_ISTREAM | ComTypes.TYMED.TYMED_HGLOBAL
                 };
-                com.GetData(ref format, out ComTypes.STGMEDIUM medium);
-                return ReadMedium(medium);
+                try
+                {
+                    com.GetData(ref format, out ComTypes.STGMEDIUM medium);
+                    return ReadMedium(medium);
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono's data object has no COM side; its FileContents data is read below.
+                }
             }
             object contents = data.GetData("FileContents");
             if (contents is MemoryStream[] streams)
