@@ -569,8 +569,11 @@ namespace Velravex.Presentation.Controls
                         elements.Add(editingTextElement);
                     }
                 }
-                Controls.Remove(inlineTextBox); inlineTextBox?.Dispose();
+                // The field is cleared first: removing or disposing the focused box raises
+                // LostFocus, which must find no box left to commit.
+                TextBox box = inlineTextBox;
                 inlineTextBox = null;
+                Controls.Remove(box); box.Dispose();
                 editingTextElement = null;
                 this.Invalidate();
             }
