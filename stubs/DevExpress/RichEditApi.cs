@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -310,7 +311,7 @@ namespace DevExpress.XtraRichEdit.API.Native
                 case DocumentFormat.Rtf: return rtf;
                 case DocumentFormat.Html: return Tools.Convert(rtf, "rtf", "html", "XHTML Writer File:UTF8");
                 case DocumentFormat.Doc: return Tools.Convert(rtf, "rtf", "doc", "MS Word 97");
-                case DocumentFormat.OpenXml: return Protected(document, Tools.Convert(rtf, "rtf", "docx", "MS Word 2007 XML"));
+                case DocumentFormat.OpenXml: return document.ProtectionPassword == null ? Tools.Convert(rtf, "rtf", "docx", "MS Word 2007 XML") : ProtectedDocx(document);
                 case DocumentFormat.OpenDocument: return Tools.Convert(rtf, "rtf", "odt", "writer8");
                 default: return Tools.Convert(rtf, "rtf", "pdf", "writer_pdf_Export");
             }
@@ -346,7 +347,53 @@ namespace DevExpress.XtraRichEdit.API.Native
             return $"{{\\pict\\pngblip\\picw{image.Width}\\pich{image.Height}\\picwgoal{goalWidth}\\pichgoal{goalHeight} {BitConverter.ToString(png).Replace("-", "")}}}";
         }
 
-        /// <summary>Writes Protect and the range permissions into a docx where they are set.</summary>
-        private static byte[] Protected(Document document, byte[] docx) => docx;
+        /// <summary>
+        /// A docx that is read-only but for the permitted ranges: marks put into the text at the
+        /// ranges' ends become w:permStart / w:permEnd in the written document.
+        /// </summary>
+        private static byte[] ProtectedDocx(Document document)
+        {
+            var permissions = document.Permissions.Where(p => p.Range.Length > 0).ToList();
+            var marks = permissions.SelectMany((p, i) => new[] { (At: p.Range.Start.Offset, Text: $"PERMSTART{i}X", Order: 0), (At: p.Range.End.Offset, Text: $"PERMEND{i}X", Order: 1) })
+                                   .OrderByDescending(m => m.At).ThenBy(m => m.Order).ToList();
+            var box = document.Box;
+            bool readOnly = box.ReadOnly;
+            box.ReadOnly = false;
+            foreach (var mark in marks) { box.Select(mark.At, 0); box.SelectedText = mark.Text; }
+            byte[] rtf = Rtf.GetBytes(ToRtf(document));
+            foreach (var mark in marks) { box.Select(box.Text.IndexOf(mark.Text, StringComparison.Ordinal), mark.Text.Length); box.SelectedText = ""; }
+            box.ReadOnly = readOnly;
+
+            var docx = new MemoryStream();
+            byte[] converted = Tools.Convert(rtf, "rtf", "docx", "MS Word 2007 XML");
+            docx.Write(converted, 0, converted.Length);
+            using (var zip = new ZipArchive(docx, ZipArchiveMode.Update, true))
+            {
+                Rewrite(zip, "word/document.xml", xml => Regex.Replace(xml, @"<w:r>((?:(?!</w:r>).)*?)<w:t(?: [^>]*)?>([^<]*PERM(?:START|END)\d+X[^<]*)</w:t></w:r>", run =>
+                    string.Concat(Regex.Split(run.Groups[2].Value, @"(PERM(?:START|END)\d+X)").Where(part => part.Length > 0).Select(part =>
+                    {
+                        var mark = Regex.Match(part, @"^PERM(START|END)(\d+)X$");
+                        if (!mark.Success) return $"<w:r>{run.Groups[1].Value}<w:t xml:space=\"preserve\">{part}</w:t></w:r>";
+                        int id = int.Parse(mark.Groups[2].Value);
+                        return mark.Groups[1].Value == "START" ? $"<w:permStart w:id=\"{id}\" w:edGrp=\"{permissions[id].Group}\"/>" : $"<w:permEnd w:id=\"{id}\"/>";
+                    }))));
+                Rewrite(zip, "word/settings.xml", xml =>
+                {
+                    const string protection = "<w:documentProtection w:edit=\"readOnly\" w:enforcement=\"1\"/>";
+                    int at = xml.IndexOf("<w:defaultTabStop", StringComparison.Ordinal);
+                    return at >= 0 ? xml.Insert(at, protection) : Regex.Replace(xml, "(<w:settings[^>]*>)", "$1" + protection);
+                });
+            }
+            return docx.ToArray();
+        }
+
+        private static void Rewrite(ZipArchive zip, string name, Func<string, string> change)
+        {
+            var entry = zip.GetEntry(name);
+            string xml;
+            using (var reader = new StreamReader(entry.Open())) xml = reader.ReadToEnd();
+            entry.Delete();
+            using (var writer = new StreamWriter(zip.CreateEntry(name).Open(), new UTF8Encoding(false))) writer.Write(change(xml));
+        }
     }
 }

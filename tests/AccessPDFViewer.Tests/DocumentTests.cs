@@ -102,6 +102,13 @@ namespace AccessPDFViewer.Tests
             Assert.Equal(5, pages.Length);
             Assert.Equal(new[] { "PDF pagina", "Tekst pagina", "Word pagina" }, pages.Take(3));
             Assert.Contains("42", pages[3]);
+
+            host.Viewer.AddFileToList("PDF", "p", pdf, "");
+            host.Viewer.AddFileToList("Foto", "f", png, "");
+            host.Viewer.AddFileToList("Tekst", "t", txt, "");
+            Assert.Equal("1|items", host.Viewer.CombinePDFs(new[] { "p", "f", "t" }, host.PathOf("items.pdf")));
+            Assert.Equal(3, Samples.PageCount(host.PathOf("items.pdf")));
+            Assert.Contains("image", Samples.Run("pdfimages", "-list \"" + host.PathOf("items.pdf") + "\""));
         }
 
         [Fact]
@@ -122,7 +129,15 @@ namespace AccessPDFViewer.Tests
             foreach (var ext in new[] { ".docx", ".odt", ".html" })
                 Assert.Contains("Jansen", host.Viewer.GetHtmlFromDocument(host.PathOf("uit" + ext)));
             using (var docx = Ionic.Zip.ZipFile.Read(host.PathOf("uit.docx")))
+            {
                 Assert.Contains(docx.Entries, e => e.FileName.StartsWith("word/media/"));
+                string Part(string name) { var ms = new MemoryStream(); docx[name].Extract(ms); return System.Text.Encoding.UTF8.GetString(ms.ToArray()); }
+                Assert.Contains("<w:documentProtection w:edit=\"readOnly\" w:enforcement=\"1\"/>", Part("word/settings.xml"));
+                string body = System.Text.RegularExpressions.Regex.Replace(Part("word/document.xml"), "<w:permStart[^>]*>", "[").Replace("</w:t>", "").Replace("<w:t>", "");
+                body = System.Text.RegularExpressions.Regex.Replace(body, "<w:permEnd[^>]*>", "]");
+                body = System.Text.RegularExpressions.Regex.Replace(body, "<[^>]+>", "");
+                Assert.Equal("[Geachte ]Jansen[,Uw aanvraagGroet ]", body.Trim());
+            }
         }
 
         [Fact]

@@ -91,7 +91,16 @@ namespace AccessPDFViewer.Tests
             Assert.True(host.Viewer.HTMLToPDFDocument("<p>Omgezet</p>", target));
             Assert.Equal("Omgezet", Samples.PdfPages(target)[0]);
             Assert.False(host.Viewer.CanGoBack());
-            host.Viewer.GoBack();
+
+            string page = host.PathOf("pagina.html");
+            File.WriteAllText(page, "<html><body><p>Webpagina</p></body></html>");
+            host.Viewer.AddFileToList("Pagina", "w", page, "");
+            string saved = host.PathOf("opgeslagen.pdf");
+            // Mono's WebBrowser has no engine and gives back no document text: the PDF is blank here.
+            Assert.True(host.Viewer.DoeRequestAction("w", "action=htmltopdf&filename=" + saved));
+            Assert.Equal(1, Samples.PageCount(saved));
+            Assert.Equal(saved, host.Viewer.GetFileName(host.Viewer.GetFileKey(1)));
+            Assert.True(host.Viewer.SaveDocument(host.PathOf("getoond.pdf")));
         }
 
         [Fact]

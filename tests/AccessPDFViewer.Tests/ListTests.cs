@@ -184,5 +184,26 @@ namespace AccessPDFViewer.Tests
             click.Invoke(List, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 3, row.Top + 2, 0) });
             Assert.Equal(new[] { "list 2 2 1,2", "image 2 1 " }, clicks);
         }
+
+        [Fact]
+        public void SelectedContents_FollowsTheRowKeys_AlsoForChildren()
+        {
+            host.Viewer.MultiSelect = true;
+            host.Viewer.AddFileToList("Ouder", "p", "", "<p>ouder.</p>", 0, "html", -1, false, "", "show=false");
+            host.Viewer.AddFileToList("Kind", "c", "", "<p>kind.</p>", 0, "html", -1, false, "p", "show=false");
+            List.SetSelected(0, true);
+            List.SetSelected(1, true);
+            Assert.Equal(new[] { "<p>ouder.</p>", "<p>kind.</p>" }, ((MultiDocumentViewer.MultiDocViewer)host.Inner).SelectedContents);
+        }
+
+        [Fact]
+        public void UnknownTypes_ShowTheIcon()
+        {
+            File.WriteAllText(host.PathOf("data.xyz"), "?");
+            host.Viewer.AddFileToList("Data", "d", host.PathOf("data.xyz"), "");
+            var picture = host.Part<Velravex.Presentation.Controls.PictureEditor>("pictureEdit1");
+            Assert.True(picture.Visible);
+            Assert.Same(host.Part<PictureBox>("UnknownFileIcon").Image, picture.ImageSource);
+        }
     }
 }
