@@ -93,5 +93,36 @@ namespace AccessPDFViewer.Tests
             host.Viewer.AddFileToList("Alleen lezen", "r", host.PathOf("a.txt"), "");
             Assert.Empty(host.Part<Panel>("richEditPanel").Controls.OfType<RibbonControl>());
         }
+
+        /// <summary>Chooses OK in the print dialog that the next call opens.</summary>
+        private void AcceptPrintDialog()
+        {
+            var timer = new Timer { Interval = 300 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != host.Form && f.AcceptButton != null);
+                if (dialog == null) return;
+                timer.Stop();
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void PrintDocument_OfSpreadsheetAndText_PrintsThroughTheirDialogs()
+        {
+            host.Viewer.AddFileToList("Cijfers", "c", Csv("print.csv", "Afdrukken,1\n"), "");
+            var before = DateTime.UtcNow;
+            AcceptPrintDialog();
+            Assert.True(host.Viewer.PrintDocument());
+            Assert.Equal(1, Samples.PageCount(Samples.PrintedPdf(before)));
+
+            File.WriteAllText(host.PathOf("print.txt"), "Tekst afdrukken");
+            host.Viewer.AddFileToList("Tekst", "t", host.PathOf("print.txt"), "");
+            before = DateTime.UtcNow;
+            AcceptPrintDialog();
+            Assert.True(host.Viewer.PrintDocument());
+            Assert.Equal(1, Samples.PageCount(Samples.PrintedPdf(before)));
+        }
     }
 }
