@@ -94,18 +94,20 @@ namespace AccessPDFViewer.Tests
             }
         }
 
-        /// <summary>Waits for cups-pdf to write a job newer than the given time; returns its path.</summary>
-        public static string PrintedPdf(DateTime after)
+        /// <summary>Waits for cups-pdf to write count jobs newer than the given time; returns their paths, oldest first.</summary>
+        public static string[] PrintedPdfs(DateTime after, int count = 1)
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 150; i++)
             {
-                var file = Directory.Exists(folder) ? new DirectoryInfo(folder).GetFiles("*.pdf").Where(f => f.LastWriteTimeUtc > after).OrderBy(f => f.LastWriteTimeUtc).FirstOrDefault() : null;
-                if (file != null && Run("pdfinfo", "\"" + file.FullName + "\"").Contains("Pages:"))
-                    return file.FullName;
+                var files = Directory.Exists(folder) ? new DirectoryInfo(folder).GetFiles("*.pdf").Where(f => f.LastWriteTimeUtc > after).OrderBy(f => f.LastWriteTimeUtc).Select(f => f.FullName).ToArray() : new string[0];
+                if (files.Length >= count && files.All(f => Run("pdfinfo", "\"" + f + "\"").Contains("Pages:")))
+                    return files;
                 System.Threading.Thread.Sleep(300);
             }
-            throw new TimeoutException("no printed job arrived at cups-pdf");
+            throw new TimeoutException("the printed jobs did not arrive at cups-pdf");
         }
+
+        public static string PrintedPdf(DateTime after) => PrintedPdfs(after)[0];
     }
 }

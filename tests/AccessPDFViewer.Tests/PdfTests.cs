@@ -51,17 +51,12 @@ namespace AccessPDFViewer.Tests
         [Fact]
         public void PrintPDFStream_SendsTheFirstSheetAndTheRestAsTwoJobs()
         {
-            var jobs = new List<int[]>();
             var viewer = (MultiDocViewer)host.Inner;
-            var settings = new PrinterSettings();
             using (var stream = new MemoryStream(File.ReadAllBytes(Samples.Pdf(host.PathOf("five.pdf"), "1", "2", "3", "4", "5"))))
             {
                 var before = DateTime.UtcNow;
                 viewer.PrintPDFStream(stream, "PDF", false, "Lade 2", "Lade 1");
-                System.Threading.Thread.Sleep(1500);
-                string folder = Path.GetDirectoryName(Samples.PrintedPdf(before));
-                var printed = new DirectoryInfo(folder).GetFiles("*.pdf").Where(f => f.LastWriteTimeUtc > before).OrderBy(f => f.LastWriteTimeUtc).ToList();
-                Assert.Equal(new[] { 1, 4 }, printed.Select(f => Samples.PageCount(f.FullName)));
+                Assert.Equal(new[] { 1, 4 }, Samples.PrintedPdfs(before, 2).Select(Samples.PageCount));
             }
         }
 
