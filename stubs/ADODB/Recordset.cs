@@ -7,14 +7,13 @@ using System.Linq;
 
 namespace ADODB
 {
-    public enum DataTypeEnum { adInteger = 3, adSingle = 4, adDouble = 5, adDate = 7, adBoolean = 11, adVariant = 12, adVarWChar = 202, adLongVarWChar = 203 }
+    public enum DataTypeEnum { adInteger = 3, adSingle = 4, adDate = 7, adBoolean = 11, adVariant = 12, adVarWChar = 202 }
 
     public class Field
     {
         private readonly Recordset owner;
-        internal Field(Recordset owner, string name, DataTypeEnum type) { this.owner = owner; Name = name; Type = type; }
+        internal Field(Recordset owner, string name) { this.owner = owner; Name = name; }
         public string Name { get; }
-        public DataTypeEnum Type { get; }
 
         /// <summary>The value in the current record.</summary>
         public object Value
@@ -30,10 +29,8 @@ namespace ADODB
         private readonly List<Field> fields = new List<Field>();
         internal Fields(Recordset owner) { this.owner = owner; }
 
-        public int Count => fields.Count;
-        public Field this[int index] => fields[index];
         public Field this[string name] => fields.First(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
-        public void Append(string name, DataTypeEnum type, int definedSize = 0) => fields.Add(new Field(owner, name, type));
+        public void Append(string name, DataTypeEnum type, int definedSize = 0) => fields.Add(new Field(owner, name));
         public IEnumerator GetEnumerator() => fields.GetEnumerator();
     }
 

@@ -69,8 +69,6 @@ namespace DevExpress.Pdf
 
         public void AppendDocument(Stream stream) => Document.Pages.AddRange(Open(Tools.ReadAll(stream)));
 
-        public void AppendDocument(string fileName) => Document.Pages.AddRange(Open(File.ReadAllBytes(fileName)));
-
         private void LoadDocument(byte[] pdf)
         {
             Document = new PdfDocument();

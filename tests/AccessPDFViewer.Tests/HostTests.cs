@@ -32,7 +32,7 @@ namespace AccessPDFViewer.Tests
 
             Recordset all = host.Viewer.RS_GetAll();
             Assert.Equal(2, all.RecordCount);
-            Assert.Equal("Key", all.Fields[0].Name);
+            Assert.Equal("Key", all.Fields.Cast<Field>().First().Name);
             var first = Record(all);
             Assert.Equal("1", first["Key"]);
             Assert.Equal(12, first["Status"]);
