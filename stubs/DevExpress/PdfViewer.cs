@@ -176,6 +176,17 @@ namespace DevExpress.XtraPdfViewer
 
         public PdfSelectionContent GetSelectionContent() => new PdfSelectionContent { Text = selection };
 
+        /// <summary>Ctrl+A selects the document's text.</summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData == (Keys.Control | Keys.A))
+            {
+                SelectAllText();
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
         /// <summary>Prints the whole document to the default printer.</summary>
         public void Print()
         {

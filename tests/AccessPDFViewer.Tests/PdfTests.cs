@@ -97,6 +97,12 @@ namespace AccessPDFViewer.Tests
             Assert.Equal(0, host.Viewer.GetPageCount(host.PathOf("geen.pdf")));
             Assert.Equal("Beta", host.Viewer.GetPageText(pdf, 2).Trim());
             Assert.Equal("", host.Viewer.GetPageText(pdf, 3));
+
+            host.Viewer.AddFileToList("Tekst", "t", pdf, "");
+            Assert.Equal("", host.Viewer.GetSelectedContent());
+            var message = new System.Windows.Forms.Message();
+            typeof(PdfViewer).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Shown, new object[] { message, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.A });
+            Assert.Contains("Alfa", host.Viewer.GetSelectedContent());
         }
 
         [Fact]
