@@ -305,13 +305,15 @@ namespace DevExpress.XtraRichEdit.API.Native
         {
             if (format == DocumentFormat.PlainText)
                 return Encoding.Default.GetBytes(document.Box.Text.Replace(SubDocument.PictureMark.ToString(), ""));
+            if (format == DocumentFormat.OpenXml && document.ProtectionPassword != null)
+                return ProtectedDocx(document);
             byte[] rtf = Rtf.GetBytes(ToRtf(document));
             switch (format)
             {
                 case DocumentFormat.Rtf: return rtf;
                 case DocumentFormat.Html: return Tools.Convert(rtf, "rtf", "html", "XHTML Writer File:UTF8");
                 case DocumentFormat.Doc: return Tools.Convert(rtf, "rtf", "doc", "MS Word 97");
-                case DocumentFormat.OpenXml: return document.ProtectionPassword == null ? Tools.Convert(rtf, "rtf", "docx", "MS Word 2007 XML") : ProtectedDocx(document);
+                case DocumentFormat.OpenXml: return Tools.Convert(rtf, "rtf", "docx", "MS Word 2007 XML");
                 case DocumentFormat.OpenDocument: return Tools.Convert(rtf, "rtf", "odt", "writer8");
                 default: return Tools.Convert(rtf, "rtf", "pdf", "writer_pdf_Export");
             }
