@@ -270,25 +270,64 @@ namespace AccessPDFViewer
             }
         }
 
-        public bool PrintDocument() => viewer.PrintDocument();
-        public bool SaveDocument(string fileName) => viewer.SaveDocument(fileName);
-        public void ClearFileList() => viewer.ClearFileList();
+        public bool PrintDocument()
+        {
+            return viewer.PrintDocument();
+        }
+        public bool SaveDocument(string fileName)
+        {
+            return viewer.SaveDocument(fileName);
+        }
+        public void ClearFileList()
+        {
+            viewer.ClearFileList();
+        }
 
         public bool AddFileToList(string Title, string Key, string FileName, string Contents, int Status = 0, string mime = "file", int Index = 0, bool pinned = false, string parent = "", string aansturing = "", string password = "")
         {
             return viewer.AddFileToList(Title, Key, FileName, Contents, Status, mime, Index, pinned, parent, aansturing, password);
         }
 
-        public void ZetStatus(string Title, int Status, string parent = "") => viewer.SetStatus(Title, Status, parent);
-        public void SetPinned(string reference, bool pinnedStatus, string parent = "") => viewer.SetPinned(reference, pinnedStatus, parent);
-        public bool GetPinStatus(string reference, string parent = "") => viewer.GetPinStatus(reference, parent);
-        public bool RemoveFromList(string Title, string parent = "") => viewer.RemoveFromList(Title);
-        public void CloseDocument() => viewer.CloseDocument();
-        public string CombinePDFs(string[] references, string safeFileName) => viewer.CombinePDFs(references, safeFileName);
-        public void MoveItem(string reference, int direction, string parent = "") => viewer.MoveItem(reference, direction, parent);
-        public int UnzipFile(string reference, string pathToSafe, string parent = "") => viewer.UnzipFile(reference, pathToSafe, parent);
-        public string ZipItems(string[] references, string pathToSafe, string velraVexPassword) => viewer.ZipItems(references, pathToSafe, velraVexPassword);
-        public string GetContents(string reference, string parent = "") => viewer.GetContents(reference, parent);
+        public void ZetStatus(string Title, int Status, string parent = "")
+        {
+            viewer.SetStatus(Title, Status, parent);
+        }
+        public void SetPinned(string reference, bool pinnedStatus, string parent = "")
+        {
+            viewer.SetPinned(reference, pinnedStatus, parent);
+        }
+        public bool GetPinStatus(string reference, string parent = "")
+        {
+            return viewer.GetPinStatus(reference, parent);
+        }
+        public bool RemoveFromList(string Title, string parent = "")
+        {
+            return viewer.RemoveFromList(Title);
+        }
+        public void CloseDocument()
+        {
+            viewer.CloseDocument();
+        }
+        public string CombinePDFs(string[] references, string safeFileName)
+        {
+            return viewer.CombinePDFs(references, safeFileName);
+        }
+        public void MoveItem(string reference, int direction, string parent = "")
+        {
+            viewer.MoveItem(reference, direction, parent);
+        }
+        public int UnzipFile(string reference, string pathToSafe, string parent = "")
+        {
+            return viewer.UnzipFile(reference, pathToSafe, parent);
+        }
+        public string ZipItems(string[] references, string pathToSafe, string velraVexPassword)
+        {
+            return viewer.ZipItems(references, pathToSafe, velraVexPassword);
+        }
+        public string GetContents(string reference, string parent = "")
+        {
+            return viewer.GetContents(reference, parent);
+        }
 
         public bool PrintPDFDocument(string pdfFile, string printerName = null, bool duplex = false, string defaultTray = null, string firstPageTray = null)
         {
@@ -316,14 +355,38 @@ namespace AccessPDFViewer
             return viewer.HTMLToPDFDocument(html, ref filename, header1, footer1, header2, footer2, toolPath);
         }
 
-        public bool RemoveFromParent(string parent) => viewer.RemoveFromParent(parent);
-        public void SetReference(string reference) => viewer.SetReference(reference);
-        public string Ping() => "Pong";
-        public string GetFileName(string Key) => viewer.GetFileName(Key);
-        public string GetTitle(string Key) => viewer.GetTitle(Key);
-        public void RS_AddFiles(Recordset rsFiles) => viewer.RS_AddFiles(ToDataTable(rsFiles));
-        public Recordset RS_GetAll() => ToRecordset(viewer.RS_GetAll());
-        public Recordset RS_GetSelected() => ToRecordset(viewer.RS_GetSelected());
+        public bool RemoveFromParent(string parent)
+        {
+            return viewer.RemoveFromParent(parent);
+        }
+        public void SetReference(string reference)
+        {
+            viewer.SetReference(reference);
+        }
+        public string Ping()
+        {
+            return "Pong";
+        }
+        public string GetFileName(string Key)
+        {
+            return viewer.GetFileName(Key);
+        }
+        public string GetTitle(string Key)
+        {
+            return viewer.GetTitle(Key);
+        }
+        public void RS_AddFiles(Recordset rsFiles)
+        {
+            viewer.RS_AddFiles(ToDataTable(rsFiles));
+        }
+        public Recordset RS_GetAll()
+        {
+            return ToRecordset(viewer.RS_GetAll());
+        }
+        public Recordset RS_GetSelected()
+        {
+            return ToRecordset(viewer.RS_GetSelected());
+        }
 
         public bool RS_SetAllFiles(Recordset value)
         {
@@ -331,18 +394,36 @@ namespace AccessPDFViewer
             return true;
         }
 
-        public bool IsChild(string reference = "") => viewer.IsChild(reference);
-        public void GoBack() => viewer.GoBack();
-        public bool CanGoBack() => viewer.CanGoBack();
-        public string ConvertHTMLEmbedded(string html, string filedir) => viewer.ConvertHTMLEmbedded(html, filedir);
-        public bool DoeRequestAction(string Key, string ValueString) => viewer.DoeRequestAction(Key, ValueString);
+        public bool IsChild(string reference = "")
+        {
+            return viewer.IsChild(reference);
+        }
+        public void GoBack()
+        {
+            viewer.GoBack();
+        }
+        public bool CanGoBack()
+        {
+            return viewer.CanGoBack();
+        }
+        public string ConvertHTMLEmbedded(string html, string filedir)
+        {
+            return viewer.ConvertHTMLEmbedded(html, filedir);
+        }
+        public bool DoeRequestAction(string Key, string ValueString)
+        {
+            return viewer.DoeRequestAction(Key, ValueString);
+        }
 
         public string ContentToZip(string pathToSafe, string fileName, string velraVexPassword, string mime = "file", string content = "", string ocrText = "")
         {
             return viewer.ContentToZip(pathToSafe, fileName, velraVexPassword, mime, content, ocrText);
         }
 
-        public string CombineFiles(string[] fileNames, string safeFileName) => viewer.CombineFiles(fileNames, safeFileName);
+        public string CombineFiles(string[] fileNames, string safeFileName)
+        {
+            return viewer.CombineFiles(fileNames, safeFileName);
+        }
 
         /// <summary>
         /// Writes the file into a password-protected .2wk zip; returns the zip's path, or "fout: ...".
@@ -351,12 +432,7 @@ namespace AccessPDFViewer
         {
             try
             {
-                using (ZipFile zip = new ZipFile())
-                {
-                    zip.Password = password;
-                    zip.AddFile(fileToSave, "");
-                    zip.Save(zipfile);
-                }
+                viewer.ContentToZip(zipfile, fileToSave, password);
                 return zipfile;
             }
             catch (Exception e)
@@ -391,40 +467,156 @@ namespace AccessPDFViewer
             }
         }
 
-        public bool Save() => viewer.Save();
-        public string TextFromPdf(string fileName) => viewer.TextFromPdf(fileName);
-        public int GetPageCount(string fileName) => viewer.GetPageCount(fileName);
-        public string GetPageText(string fileName, int page) => viewer.GetPageText(fileName, page);
-        public string GenerateDocument(string TemplateFile, Dictionary<string, object> dict, string fileName) => viewer.GenerateDocument(TemplateFile, dict, fileName);
-        public string GetSelectedContent() => viewer.GetSelectedContent();
-        public string GetFileKey(int index) => viewer.GetFileKey(index);
-        public string UnzipRealFile(string zipFileName, string pathToSafe, string onlyThese = "") => viewer.UnzipRealFile(zipFileName, pathToSafe, onlyThese);
-        public string ZipRealFile(string filesToZip, string pathAndNameToSafe) => viewer.ZipRealFile(filesToZip, pathAndNameToSafe);
-        public string CreateDocumentFromHtml(string filename, string html) => viewer.CreateDocumentFromHtml(filename, html);
-        public string GetHtmlFromDocument(string filename) => viewer.GetHtmlFromDocument(filename);
-        public string GetClipboardFiles(string baseFolder) => viewer.GetClipboardFiles(baseFolder);
+        public bool Save()
+        {
+            return viewer.Save();
+        }
+        public string TextFromPdf(string fileName)
+        {
+            return viewer.TextFromPdf(fileName);
+        }
+        public int GetPageCount(string fileName)
+        {
+            return viewer.GetPageCount(fileName);
+        }
+        public string GetPageText(string fileName, int page)
+        {
+            return viewer.GetPageText(fileName, page);
+        }
+        public string GenerateDocument(string TemplateFile, Dictionary<string, object> dict, string fileName)
+        {
+            return viewer.GenerateDocument(TemplateFile, dict, fileName);
+        }
+        public string GetSelectedContent()
+        {
+            return viewer.GetSelectedContent();
+        }
+        public string GetFileKey(int index)
+        {
+            return viewer.GetFileKey(index);
+        }
+        public string UnzipRealFile(string zipFileName, string pathToSafe, string onlyThese = "")
+        {
+            return viewer.UnzipRealFile(zipFileName, pathToSafe, onlyThese);
+        }
+        public string ZipRealFile(string filesToZip, string pathAndNameToSafe)
+        {
+            return viewer.ZipRealFile(filesToZip, pathAndNameToSafe);
+        }
+        public string CreateDocumentFromHtml(string filename, string html)
+        {
+            return viewer.CreateDocumentFromHtml(filename, html);
+        }
+        public string GetHtmlFromDocument(string filename)
+        {
+            return viewer.GetHtmlFromDocument(filename);
+        }
+        public string GetClipboardFiles(string baseFolder)
+        {
+            return viewer.GetClipboardFiles(baseFolder);
+        }
 
-        public int MaxItems { get => viewer.MaxItems; set => viewer.MaxItems = value; }
-        public int DefaultStatus { get => viewer.DefaultStatus; set => viewer.DefaultStatus = value; }
-        public string ChildIndicator { get => viewer.ChildIndicator; set => viewer.ChildIndicator = value; }
-        public string SelectedColor { get => viewer.SelectedColor; set => viewer.SelectedColor = value; }
-        public bool EventsAllowed { get => viewer.EventsAllowed; set => viewer.EventsAllowed = value; }
-        public string ContextMenus { get => viewer.ContextMenus; set => viewer.ContextMenus = value; }
-        public bool DetectImageClick { get => viewer.DetectImageClick; set => viewer.DetectImageClick = value; }
-        public bool MultiSelect { get => viewer.MultiSelect; set => viewer.MultiSelect = value; }
-        public bool ListVisible { get => viewer.ListVisible; set => viewer.ListVisible = value; }
-        public int ListBoxWidth { get => viewer.ListBoxWidth; set => viewer.ListBoxWidth = value; }
-        public bool ReadOnly { get => viewer.ReadOnly; set => viewer.ReadOnly = value; }
-        public string SelectedReference { get => viewer.SelectedReference; set => viewer.SelectedReference = value; }
-        public int SelectedIndex { get => viewer.SelectedIndex; set => viewer.SelectedIndex = value; }
-        public string[] SelectedItems => viewer.SelectedItems;
-        public int ListCount => viewer.ListCount;
-        public int SelectedCount => viewer.SelectedCount;
-        public int PageNumber => viewer.PageNumber;
-        public bool LandScape { get => viewer.LandScape; set => viewer.LandScape = value; }
-        public bool A3 { get => viewer.A3; set => viewer.A3 = value; }
-        public float[] DocMargins { get => viewer.DocMargins; set => viewer.DocMargins = value; }
-        public string ZwkPassword { get => viewer.ZwkPassword; set => viewer.ZwkPassword = value; }
+        public int MaxItems
+        {
+            get { return viewer.MaxItems; }
+            set { viewer.MaxItems = value; }
+        }
+        public int DefaultStatus
+        {
+            get { return viewer.DefaultStatus; }
+            set { viewer.DefaultStatus = value; }
+        }
+        public string ChildIndicator
+        {
+            get { return viewer.ChildIndicator; }
+            set { viewer.ChildIndicator = value; }
+        }
+        public string SelectedColor
+        {
+            get { return viewer.SelectedColor; }
+            set { viewer.SelectedColor = value; }
+        }
+        public bool EventsAllowed
+        {
+            get { return viewer.EventsAllowed; }
+            set { viewer.EventsAllowed = value; }
+        }
+        public string ContextMenus
+        {
+            get { return viewer.ContextMenus; }
+            set { viewer.ContextMenus = value; }
+        }
+        public bool DetectImageClick
+        {
+            get { return viewer.DetectImageClick; }
+            set { viewer.DetectImageClick = value; }
+        }
+        public bool MultiSelect
+        {
+            get { return viewer.MultiSelect; }
+            set { viewer.MultiSelect = value; }
+        }
+        public bool ListVisible
+        {
+            get { return viewer.ListVisible; }
+            set { viewer.ListVisible = value; }
+        }
+        public int ListBoxWidth
+        {
+            get { return viewer.ListBoxWidth; }
+            set { viewer.ListBoxWidth = value; }
+        }
+        public bool ReadOnly
+        {
+            get { return viewer.ReadOnly; }
+            set { viewer.ReadOnly = value; }
+        }
+        public string SelectedReference
+        {
+            get { return viewer.SelectedReference; }
+            set { viewer.SelectedReference = value; }
+        }
+        public int SelectedIndex
+        {
+            get { return viewer.SelectedIndex; }
+            set { viewer.SelectedIndex = value; }
+        }
+        public string[] SelectedItems
+        {
+            get { return viewer.SelectedItems; }
+        }
+        public int ListCount
+        {
+            get { return viewer.ListCount; }
+        }
+        public int SelectedCount
+        {
+            get { return viewer.SelectedCount; }
+        }
+        public int PageNumber
+        {
+            get { return viewer.PageNumber; }
+        }
+        public bool LandScape
+        {
+            get { return viewer.LandScape; }
+            set { viewer.LandScape = value; }
+        }
+        public bool A3
+        {
+            get { return viewer.A3; }
+            set { viewer.A3 = value; }
+        }
+        public float[] DocMargins
+        {
+            get { return viewer.DocMargins; }
+            set { viewer.DocMargins = value; }
+        }
+        public string ZwkPassword
+        {
+            get { return viewer.ZwkPassword; }
+            set { viewer.ZwkPassword = value; }
+        }
 
         /// <summary>
         /// A recordset as the viewer's table: a column per field, a row per record. Fields named
@@ -448,10 +640,22 @@ namespace AccessPDFViewer
                 foreach (DataColumn column in table.Columns)
                 {
                     object value = rs.Fields[column.ColumnName].Value;
-                    row[column] = value == null || value is DBNull ? DBNull.Value
-                        : column.DataType.IsEnum ? Enum.ToObject(column.DataType, Convert.ToInt32(value))
-                        : column.DataType == typeof(object) ? value
-                        : Convert.ChangeType(value, column.DataType);
+                    if (value == null || value is DBNull)
+                    {
+                        row[column] = DBNull.Value;
+                    }
+                    else if (column.DataType.IsEnum)
+                    {
+                        row[column] = Enum.ToObject(column.DataType, Convert.ToInt32(value));
+                    }
+                    else if (column.DataType == typeof(object))
+                    {
+                        row[column] = value;
+                    }
+                    else
+                    {
+                        row[column] = Convert.ChangeType(value, column.DataType);
+                    }
                 }
                 table.Rows.Add(row);
             }

@@ -49,7 +49,7 @@ namespace ADODB
         {
             get
             {
-                if (EOF) throw new InvalidOperationException("Either BOF or EOF is True, or the current record has been deleted.");
+                if (EOF) throw new InvalidOperationException("There is no current record: the recordset stands before its first or after its last record.");
                 return records[position];
             }
         }

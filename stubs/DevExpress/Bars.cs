@@ -17,9 +17,8 @@ namespace DevExpress.XtraBars
 
     public class ItemClickEventArgs : EventArgs
     {
-        public ItemClickEventArgs(BarItem item, BarItemLink link) { Item = item; Link = link; }
+        public ItemClickEventArgs(BarItem item) { Item = item; }
         public BarItem Item { get; }
-        public BarItemLink Link { get; }
     }
 
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
@@ -33,7 +32,7 @@ namespace DevExpress.XtraBars
         public List<BarItemLink> Links { get; } = new List<BarItemLink>();
         public event ItemClickEventHandler ItemClick;
 
-        public void PerformClick(BarItemLink link = null) => ItemClick?.Invoke(this, new ItemClickEventArgs(this, link));
+        public void PerformClick() => ItemClick?.Invoke(this, new ItemClickEventArgs(this));
     }
 
     public class BarButtonItem : BarItem
@@ -80,8 +79,7 @@ namespace DevExpress.XtraBars
 
     public class PopupMenu
     {
-        public PopupMenu(BarManager manager) { Manager = manager; }
-        public BarManager Manager { get; }
+        public PopupMenu(BarManager manager) { }
         public BarItemLinkCollection ItemLinks { get; } = new BarItemLinkCollection();
 
         public BarItemLink AddItem(BarItem item) => ItemLinks.Add(item);

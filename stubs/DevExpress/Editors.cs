@@ -51,7 +51,7 @@ namespace DevExpress.Utils.Menu
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum BorderStyles { Default, NoBorder, Simple, Flat, HotFlat, UltraFlat, Style3D, Office2003 }
+    public enum BorderStyles { Default, NoBorder }
 }
 
 namespace DevExpress.XtraEditors.Events

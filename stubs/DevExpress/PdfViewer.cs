@@ -14,14 +14,12 @@ using DevExpress.XtraBars;
 
 namespace DevExpress.XtraPdfViewer
 {
-    public enum PdfZoomMode { Custom, ActualSize, PageLevel, FitToWidth, FitToVisible }
-    public enum PdfNavigationPanePageVisibility { Default, None, All }
-    public enum PdfNavigationPaneVisibility { Default, Hidden, Collapsed, Expanded, Visible }
+    public enum PdfZoomMode { Custom, PageLevel, FitToWidth, FitToVisible }
+    public enum PdfNavigationPanePageVisibility { None }
+    public enum PdfNavigationPaneVisibility { Hidden }
 
     public class PdfDocumentChangedEventArgs : EventArgs
     {
-        public PdfDocumentChangedEventArgs(string filePath) { DocumentFilePath = filePath; }
-        public string DocumentFilePath { get; }
     }
     public delegate void PdfDocumentChangedEventHandler(object sender, PdfDocumentChangedEventArgs e);
 
@@ -144,7 +142,7 @@ namespace DevExpress.XtraPdfViewer
             horizontal = vertical = 0;
             selection = string.Empty;
             if (Visible && IsHandleCreated) RenderPages();
-            DocumentChanged?.Invoke(this, new PdfDocumentChangedEventArgs(path));
+            DocumentChanged?.Invoke(this, new PdfDocumentChangedEventArgs());
         }
 
         public void CloseDocument()
@@ -154,7 +152,7 @@ namespace DevExpress.XtraPdfViewer
             DocumentFilePath = string.Empty;
             PageCount = currentPage = 0;
             selection = string.Empty;
-            DocumentChanged?.Invoke(this, new PdfDocumentChangedEventArgs(string.Empty));
+            DocumentChanged?.Invoke(this, new PdfDocumentChangedEventArgs());
         }
 
         public bool SaveDocument(string fileName)
@@ -262,8 +260,7 @@ namespace DevExpress.XtraPdfViewer
                     case PdfZoomMode.FitToWidth: scale = (float)(area.Width - 2 * Gap - SystemInformation.VerticalScrollBarWidth) / image.Width; break;
                     case PdfZoomMode.PageLevel:
                     case PdfZoomMode.FitToVisible: scale = Math.Min((float)(area.Width - 2 * Gap) / image.Width, (float)(area.Height - 2 * Gap) / image.Height); break;
-                    case PdfZoomMode.Custom: scale = actual * zoomFactor / 100f; break;
-                    default: scale = actual; break;
+                    default: scale = actual * zoomFactor / 100f; break;
                 }
                 scale = Math.Max(scale, 0.05f);
                 box.Bounds = new Rectangle(Gap + pagesPanel.AutoScrollPosition.X, top, (int)(image.Width * scale), (int)(image.Height * scale));

@@ -11,7 +11,7 @@ using DevExpress.XtraRichEdit.API.Native;
 namespace DevExpress.XtraRichEdit
 {
     public enum DocumentFormat { Undefined, PlainText, Rtf, Html, OpenXml, Doc, OpenDocument }
-    public enum RichEditRulerVisibility { Auto, Visible, Hidden }
+    public enum RichEditRulerVisibility { Hidden }
 
     public class RulerOptions
     {

@@ -2,6 +2,8 @@
 // WinForms RichTextBox. Positions are character offsets in its text and follow the edits made
 // through this API; an inline picture takes one position (U+FFFC). Mono's RichTextBox drops
 // pictures, so the document keeps them itself and writes them back into everything it saves.
+// It has no shapes or tables: Shapes and Tables are always empty, so a template's text boxes are
+// not filled and its first table's header row is not set to repeat.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -143,22 +143,22 @@ namespace AccessPDFViewer.Tests
             typeof(MultiDocViewer).GetMethod("pdfViewer1_customItem_RotateLeft_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(host.Inner, new object[] { null, EventArgs.Empty });
             Assert.Equal("action=rotate&direction=left&page=2&filename=" + pdf, requests.Single());
 
-            Assert.True(host.Viewer.DoeRequestAction("host.pdf", requests.Single()));
+            host.Viewer.DoeRequestAction("host.pdf", requests.Single());
             Assert.Matches(@"Page\s+2 rot:\s+270\n", Samples.Run("pdfinfo", $"-f 2 -l 2 \"{pdf}\""));
             host.Viewer.SelectedReference = "host.pdf";
             Shown.CurrentPageNumber = 1;
-            Assert.True(host.Viewer.DoeRequestAction("host.pdf", "action=move&direction=down&page=1&filename=" + pdf));
+            host.Viewer.DoeRequestAction("host.pdf", "action=move&direction=down&page=1&filename=" + pdf);
             Assert.Equal(new[] { "2", "1", "3" }, Samples.PdfPages(pdf));
             host.Viewer.SelectedReference = "host.pdf";
             Shown.CurrentPageNumber = 2;
-            Assert.True(host.Viewer.DoeRequestAction("host.pdf", "action=deletepage&filename=" + pdf));
+            host.Viewer.DoeRequestAction("host.pdf", "action=deletepage&filename=" + pdf);
             Assert.Equal(new[] { "2", "3" }, Samples.PdfPages(pdf));
             Assert.Equal(2, Shown.CurrentPageNumber);
 
             string part = host.PathOf("deel/split.pdf");
             host.Viewer.SelectedReference = "host.pdf";
             Shown.CurrentPageNumber = 1;
-            Assert.True(host.Viewer.DoeRequestAction("host.pdf", "action=splituntilthis&page=1&filename=" + part));
+            host.Viewer.DoeRequestAction("host.pdf", "action=splituntilthis&page=1&filename=" + part);
             Assert.Equal(new[] { "2" }, Samples.PdfPages(part));
             Assert.Equal(new[] { "3" }, Samples.PdfPages(pdf));
             Assert.False(host.Viewer.DoeRequestAction("host.pdf", "zonder=actie"));

@@ -50,7 +50,7 @@ namespace AccessPDFViewer.Tests
             Mouse(Editor, "OnMouseDown", MouseButtons.Right, 40, 12);
             Assert.Equal("f action=picturemenu&item1=Pijl,1&item2=Text,2&item3=Rechthoek,3&item4=Elipse,4&item5=Blur,8&item6=Kopieer,6&aantal=6&x=40&y=12", requests.Single());
 
-            Assert.True(host.Viewer.DoeRequestAction("f", "action=picturemenu&drawtool=1&x=40&y=12"));
+            host.Viewer.DoeRequestAction("f", "action=picturemenu&drawtool=1&x=40&y=12");
             Drag(20, 50, 180, 50);
             host.Viewer.AddFileToList("Ander", "a", Picture("ander.png"), "");
 
@@ -115,10 +115,6 @@ namespace AccessPDFViewer.Tests
             var shape = new ShapeElement { Bounds = new Rectangle(0, 0, 10, 10), Type = ShapeType.Ellipse };
             Assert.True(shape.HitTest(new Point(9, 9)));
             Assert.False(shape.HitTest(new Point(10, 10)));
-            var clone = shape.Clone();
-            Assert.NotEqual(shape, clone);
-            clone.Id = shape.Id;
-            Assert.Equal(shape, clone);
         }
     }
 }

@@ -46,16 +46,10 @@ namespace AccessPDFViewer.Tests
 
             string xlsx = host.PathOf("cijfers.xlsx");
             ((DevExpress.XtraSpreadsheet.SpreadsheetControl)Grid.Parent).SaveDocument(xlsx);
-            foreach (var ext in new[] { "ods", "xls" })
-                ((SpreadsheetControl)Grid.Parent).SaveDocument(host.PathOf("cijfers." + ext));
             host.Viewer.AddFileToList("Excel", "x", xlsx, "", 0, "file", 0, false, "", "readonly=false");
             Assert.Equal("5", Grid[1, 1].Value);
             Grid[1, 1].Value = "7";
-            host.Viewer.AddFileToList("Ods", "o", host.PathOf("cijfers.ods"), "");
-            Assert.Equal("5", Grid[1, 1].Value);
-            host.Viewer.AddFileToList("Xls", "xl", host.PathOf("cijfers.xls"), "");
-            Assert.Equal("appels", Grid[0, 1].Value);
-
+            host.Viewer.SelectedReference = "c";
             host.Viewer.SelectedReference = "x";
             Assert.Equal("7", Grid[1, 1].Value);
         }

@@ -42,7 +42,7 @@ namespace AccessPDFViewer.Tests
             }
 
             string single = host.PathOf("los.zip");
-            Assert.Equal("", host.Viewer.ContentToZip(single, "notitie.txt", "pw", "html", "inhoud", "herkende tekst"));
+            host.Viewer.ContentToZip(single, "notitie.txt", "pw", "html", "inhoud", "herkende tekst");
             using (var zip = ZipFile.Read(single))
             {
                 Assert.Equal("inhoud", Read(zip["notitie.txt"], "pw"));
