@@ -302,7 +302,7 @@ namespace AccessPDFViewer
         }
         public bool RemoveFromList(string Title, string parent = "")
         {
-            return viewer.RemoveFromList(Title);
+            return viewer.RemoveFromList(Title, parent);
         }
         public void CloseDocument()
         {

@@ -15,10 +15,10 @@ namespace ADODB
         internal Field(Recordset owner, string name) { this.owner = owner; Name = name; }
         public string Name { get; }
 
-        /// <summary>The value in the current record.</summary>
+        /// <summary>The value in the current record; Null where it was never assigned.</summary>
         public object Value
         {
-            get => owner.Current[Name];
+            get => owner.Current.TryGetValue(Name, out object value) ? value : DBNull.Value;
             set => owner.Current[Name] = value;
         }
     }

@@ -186,6 +186,13 @@ namespace DevExpress.XtraEditors
         {
             if (!keepingSelection) base.OnSelectedIndexChanged(e);
         }
+
+        /// <summary>Mono's ListBox raises MouseClick for the left button only; a right click is one too.</summary>
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            if (e.Button == MouseButtons.Right) OnMouseClick(e);
+        }
         public int ItemCount => Items.Count;
         public DevExpress.Utils.AppearanceObject Appearance { get; } = new DevExpress.Utils.AppearanceObject();
         public DevExpress.Utils.AppearanceObject AppearanceHighlight { get; } = new DevExpress.Utils.AppearanceObject();

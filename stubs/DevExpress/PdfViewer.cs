@@ -175,14 +175,10 @@ namespace DevExpress.XtraPdfViewer
         public PdfSelectionContent GetSelectionContent() => new PdfSelectionContent { Text = selection };
 
         /// <summary>Ctrl+A selects the document's text.</summary>
-        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (keyData == (Keys.Control | Keys.A))
-            {
-                SelectAllText();
-                return true;
-            }
-            return base.ProcessCmdKey(ref msg, keyData);
+            base.OnKeyDown(e);
+            if (e.KeyData == (Keys.Control | Keys.A)) SelectAllText();
         }
 
         /// <summary>Prints the whole document to the default printer.</summary>
@@ -293,6 +289,7 @@ namespace DevExpress.XtraPdfViewer
             Point at = PointToClient(source.PointToScreen(e.Location));
             int page = pageBoxes.IndexOf(source as PictureBox);
             if (page >= 0) currentPage = page + 1;
+            Focus();
             if (e.Button == MouseButtons.Right) PopupMenuShowing?.Invoke(this, new PdfPopupMenuShowingEventArgs());
             OnMouseDown(new MouseEventArgs(e.Button, e.Clicks, at.X, at.Y, e.Delta));
         }

@@ -327,7 +327,7 @@ namespace DevExpress.XtraRichEdit.API.Native
             string rtf = document.Box.Rtf;
             var section = document.Sections[0];
             float width = section.Page.Width, height = section.Page.Height;
-            if (section.Page.Landscape == width < height) { float w = width; width = height; height = w; }
+            if (section.Page.Landscape && width < height) { float w = width; width = height; height = w; }
             string setup = $"\\paperw{Twips(width)}\\paperh{Twips(height)}\\margl{Twips(section.Margins.Left)}\\margr{Twips(section.Margins.Right)}" +
                            $"\\margt{Twips(section.Margins.Top)}\\margb{Twips(section.Margins.Bottom)}{(section.Page.Landscape ? "\\landscape" : "")} ";
             int at = rtf.IndexOf("\\pard", StringComparison.Ordinal);

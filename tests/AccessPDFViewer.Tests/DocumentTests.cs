@@ -84,6 +84,8 @@ namespace AccessPDFViewer.Tests
             string picturePdf = host.PathOf("foto.pdf");
             Assert.True(host.Viewer.SaveDocument(picturePdf));
             Assert.Equal(1, Samples.PageCount(picturePdf));
+            var size = Samples.PageSize(picturePdf).Split(' ');
+            Assert.True(double.Parse(size[0], System.Globalization.CultureInfo.InvariantCulture) > double.Parse(size[2], System.Globalization.CultureInfo.InvariantCulture), "a wide picture gives a wide page");
             Assert.Contains("image", Samples.Run("pdfimages", "-list \"" + picturePdf + "\""));
         }
 

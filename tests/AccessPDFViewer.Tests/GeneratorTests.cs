@@ -58,15 +58,16 @@ namespace AccessPDFViewer.Tests
         }
 
         [Fact]
-        public void GenerateDocument_WithoutFileName_ReportsMemoryAndShowsThePdf()
+        public void GenerateDocument_FromHtmlAndCss_WithoutFileName_ReportsMemoryAndShowsThePdf()
         {
-            generator.CompleteHTML = Body;
+            generator.HTML = "<p>Eerste pagina</p>";
+            generator.CSS = "p { text-transform: uppercase; }";
             Assert.True(generator.GenerateDocument());
             Assert.Equal(new[] { "Memory" }, generated);
             string saved = Path.Combine(dir, "shown.pdf");
             Assert.True(generator.SaveDocument(saved));
             Assert.Contains("595 x 842", Samples.PageSize(saved));
-            Assert.Contains("Eerste pagina", Samples.PdfPages(saved)[0]);
+            Assert.Contains("EERSTE PAGINA", Samples.PdfPages(saved)[0]);
         }
 
         [Fact]

@@ -34,6 +34,24 @@ namespace AccessPDFViewer.Tests
 
         public object Inner => Viewer.Controls[0];
 
+        /// <summary>A real X event from xdotool on the tests' display, then the form's messages until it is handled.</summary>
+        public static void Xdotool(string args)
+        {
+            Samples.Run("xdotool", args);
+            for (int i = 0; i < 25; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Clicks a point of the control with a real mouse button: 1 left, 3 right.</summary>
+        public static void Click(Control control, System.Drawing.Point at, int button)
+        {
+            var screen = control.PointToScreen(at);
+            Xdotool($"mousemove {screen.X} {screen.Y} click {button}");
+        }
+
         public void Dispose()
         {
             Form.Dispose();

@@ -38,17 +38,24 @@ namespace AccessPDFViewer.Tests
             Assert.Equal(12, first["Status"]);
             Assert.Equal((int)DevExpress.XtraPdfViewer.PdfZoomMode.FitToVisible, first["ZoomMode"]);
 
-            host.Viewer.ClearFileList();
-            Assert.True(host.Viewer.RS_SetAllFiles(all));
+            host.Viewer.RS_SetAllFiles(all);
+            Assert.Equal(2, host.Viewer.ListCount);
             Assert.Equal("Eerste", host.Viewer.GetTitle("1"));
             Assert.True(host.Viewer.GetPinStatus("1"));
             Assert.True(host.Viewer.IsChild("2"));
 
-            host.Viewer.ClearFileList();
-            host.Viewer.RS_AddFiles(host.Viewer.RS_GetAll());
-            Assert.Equal(0, host.Viewer.ListCount);
-            host.Viewer.RS_AddFiles(all);
-            Assert.Equal(2, host.Viewer.ListCount);
+            // The host's own recordset: what it never assigns reads as Null and is left out.
+            var own = new Recordset();
+            foreach (Field field in all.Fields) own.Fields.Append(field.Name, DataTypeEnum.adVariant);
+            own.Open();
+            own.AddNew();
+            own.Fields["Key"].Value = "3";
+            own.Fields["Title"].Value = "Derde";
+            own.Fields["FileName"].Value = pdf;
+            own.Fields["Mime"].Value = "file";
+            own.Update();
+            host.Viewer.RS_AddFiles(own);
+            Assert.Equal("Derde", host.Viewer.GetTitle("3"));
 
             host.Viewer.SelectedReference = "2";
             Recordset selected = host.Viewer.RS_GetSelected();

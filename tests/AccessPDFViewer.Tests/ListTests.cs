@@ -133,11 +133,13 @@ namespace AccessPDFViewer.Tests
             host.Viewer.SetPinned("a", false);
             Assert.False(host.Viewer.GetPinStatus("a"));
 
-            host.Viewer.RemoveFromParent("b");
+            Assert.True(host.Viewer.RemoveFromParent("b"));
             Assert.Equal(new[] { "Ta", "Tc", "Tb" }, Rows);
-            host.Viewer.AddFileToList("Kind", "k", pdf, "", 0, "file", -1, false, "b");
+            host.Viewer.SelectedReference = "b";
             host.Viewer.RemoveFromList("b");
+            host.Viewer.RemoveFromList("onbekend");
             Assert.Equal(new[] { "Ta", "Tc" }, Rows);
+            Assert.Equal("c", host.Viewer.SelectedReference);
 
             host.Viewer.SelectedReference = "c";
             host.Viewer.SetReference("Hernoemd");
@@ -178,10 +180,9 @@ namespace AccessPDFViewer.Tests
             host.Viewer.AddFileToList("Twee", "2", pdf, "", 0, "file", -1);
             List.SetSelected(0, true);
             List.SetSelected(1, true);
-            var click = typeof(Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             var row = List.GetItemRectangle(1);
-            click.Invoke(List, new object[] { new MouseEventArgs(MouseButtons.Right, 1, 60, row.Top + 2, 0) });
-            click.Invoke(List, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 3, row.Top + 2, 0) });
+            Host.Click(List, new Point(60, row.Top + 2), 3);
+            Host.Click(List, new Point(3, row.Top + 2), 1);
             Assert.Equal(new[] { "list 2 2 1,2", "image 2 1 " }, clicks);
         }
 

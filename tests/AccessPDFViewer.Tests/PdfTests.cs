@@ -100,8 +100,9 @@ namespace AccessPDFViewer.Tests
 
             host.Viewer.AddFileToList("Tekst", "t", pdf, "");
             Assert.Equal("", host.Viewer.GetSelectedContent());
-            var message = new System.Windows.Forms.Message();
-            typeof(PdfViewer).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Shown, new object[] { message, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.A });
+            Host.Click(host.Part<System.Windows.Forms.Control>("imageListBoxControl1"), new System.Drawing.Point(60, 5), 1);
+            Host.Click(Shown, new System.Drawing.Point(Shown.Width / 2, 60), 1);
+            Host.Xdotool("key ctrl+a");
             Assert.Contains("Alfa", host.Viewer.GetSelectedContent());
         }
 

@@ -340,8 +340,9 @@ namespace MultiDocumentViewer
             SetHeader(pdfConverter);
             SetFooter(pdfConverter);
 
-            // All properties are read at this point, so they must be set before generating.
-            return pdfConverter.GeneratePdf(CompleteHTML);
+            // All properties are read at this point, so they must be set before generating. Without
+            // CompleteHTML the page is made from HTML, with CSS as its style sheet.
+            return pdfConverter.GeneratePdf(string.IsNullOrEmpty(CompleteHTML) ? $"<html><head><meta charset=\"UTF-8\"><style>{CSS}</style></head><body>{HTML}</body></html>" : CompleteHTML);
         }
     }
 }

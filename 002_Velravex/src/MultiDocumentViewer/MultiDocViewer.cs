@@ -453,7 +453,7 @@ namespace MultiDocumentViewer
                     RemoveFromList(child);
                 }
             }
-            return false;
+            return children.Count > 0;
         }
 
         /// <summary>
@@ -3132,7 +3132,7 @@ namespace MultiDocumentViewer
 
         /// <summary>
         /// Each public property of FileInfo is read from a column with the same name, so the table
-        /// must have one for each. DBNull values are not filtered here, unlike in RS_SetAll.
+        /// must have one for each. Null values are skipped, as in RS_SetAll.
         /// </summary>
         public void RS_AddFiles(System.Data.DataTable dtFiles)
         {
@@ -3142,7 +3142,10 @@ namespace MultiDocumentViewer
                 var props = fileInfo.GetType().GetProperties();
                 foreach (PropertyInfo prop in props)
                 {
-                    prop.SetValue(fileInfo, row[prop.Name]);
+                    if (row[prop.Name] != null && !(row[prop.Name] is System.DBNull))
+                    {
+                        prop.SetValue(fileInfo, row[prop.Name]);
+                    }
                 }
                 AddFromFileInfo((string)row["Key"], fileInfo);
             }
@@ -3166,9 +3169,7 @@ namespace MultiDocumentViewer
 
         public void RS_SetAll(System.Data.DataTable dataTable)
         {
-            // Only FileDict is cleared; the list rows stay, so rows whose keys return are not
-            // added again.
-            FileDict.Clear();
+            ClearFileList();
             foreach (System.Data.DataRow row in dataTable.Rows.Cast<DataRow>())
             {
                 FileInfo fileInfo = new FileInfo();
