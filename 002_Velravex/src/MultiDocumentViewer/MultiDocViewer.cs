@@ -3132,7 +3132,7 @@ namespace MultiDocumentViewer
 
         /// <summary>
         /// Each public property of FileInfo is read from a column with the same name, so the table
-        /// must have one for each. Null values are skipped, as in RS_SetAll.
+        /// must have one for each. Null values are skipped.
         /// </summary>
         public void RS_AddFiles(System.Data.DataTable dtFiles)
         {
@@ -3170,19 +3170,7 @@ namespace MultiDocumentViewer
         public void RS_SetAll(System.Data.DataTable dataTable)
         {
             ClearFileList();
-            foreach (System.Data.DataRow row in dataTable.Rows.Cast<DataRow>())
-            {
-                FileInfo fileInfo = new FileInfo();
-                var props = fileInfo.GetType().GetProperties();
-                foreach (PropertyInfo prop in props)
-                {
-                    if (row[prop.Name] != null && !(row[prop.Name] is System.DBNull))
-                    {
-                        prop.SetValue(fileInfo, row[prop.Name]);
-                    }
-                }
-                AddFromFileInfo(row.Field<string>("key"), fileInfo);
-            }
+            RS_AddFiles(dataTable);
         }
 
         public DataTable RS_GetSelected()
