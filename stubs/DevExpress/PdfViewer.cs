@@ -125,7 +125,7 @@ namespace DevExpress.XtraPdfViewer
             Open(File.ReadAllBytes(fileName), fileName);
         }
 
-        /// <summary>The whole stream is read from its start, wherever its position stands.</summary>
+        /// <summary>The stream is read from its current position, so a stream just written is rewound first.</summary>
         public void LoadDocument(Stream stream)
         {
             Open(Tools.ReadAll(stream), string.Empty);

@@ -132,9 +132,9 @@ namespace DevExpress.Internal
             }
         }
 
+        /// <summary>Reads a stream from its current position to its end, as a stream is read.</summary>
         public static byte[] ReadAll(Stream stream)
         {
-            if (stream.CanSeek) stream.Position = 0;
             using (var ms = new MemoryStream())
             {
                 stream.CopyTo(ms);

@@ -108,8 +108,10 @@ namespace AccessPDFViewer.Tests
             host.Viewer.AddFileToList("PDF", "p", pdf, "");
             host.Viewer.AddFileToList("Foto", "f", png, "");
             host.Viewer.AddFileToList("Tekst", "t", txt, "");
-            Assert.Equal("1|items", host.Viewer.CombinePDFs(new[] { "p", "f", "t" }, host.PathOf("items.pdf")));
-            Assert.Equal(3, Samples.PageCount(host.PathOf("items.pdf")));
+            host.Viewer.AddFileToList("Blad", "c", csv, "");
+            Assert.Equal("1|items", host.Viewer.CombinePDFs(new[] { "p", "f", "t", "c" }, host.PathOf("items.pdf")));
+            Assert.Equal(4, Samples.PageCount(host.PathOf("items.pdf")));
+            Assert.Contains("42", Samples.PdfPages(host.PathOf("items.pdf"))[3]);
             Assert.Contains("image", Samples.Run("pdfimages", "-list \"" + host.PathOf("items.pdf") + "\""));
         }
 

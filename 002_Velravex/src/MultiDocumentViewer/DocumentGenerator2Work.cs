@@ -54,6 +54,7 @@ namespace MultiDocumentViewer
             
             using (var stream = new MemoryStream()) {
                 stream.Write(pdfContents, 0, pdfContents.Length);
+                stream.Seek(0, SeekOrigin.Begin);
                 pdfViewer1.LoadDocument(stream);
 
                 // The event receives "Memory" when no file name is set or when the save failed.

@@ -1075,6 +1075,7 @@ namespace MultiDocumentViewer
                         xdoc.Document.Sections[0].Page.Width = image.Size.Width + xdoc.Document.Sections[0].Margins.Left + xdoc.Document.Sections[0].Margins.Right;
                         xdoc.Document.Sections[0].Page.Height = image.Size.Height + xdoc.Document.Sections[0].Margins.Top + xdoc.Document.Sections[0].Margins.Bottom;
                         xdoc.ExportToPdf(tempms);
+                        tempms.Seek(0, SeekOrigin.Begin);
                         return tempms;
                     }
                 case 4:
@@ -1083,6 +1084,7 @@ namespace MultiDocumentViewer
                         MemoryStream ms = new MemoryStream();
                         spreadsheetControl1.LoadDocument(fileInfo.FileName);
                         spreadsheetControl1.ExportToPdf(ms);
+                        ms.Seek(0, SeekOrigin.Begin);
                         return ms;
                     }
                     catch (Exception e)
@@ -1136,6 +1138,7 @@ namespace MultiDocumentViewer
                             xdoc.Document.Sections[0].Page.Width = image.Size.Width + xdoc.Document.Sections[0].Margins.Left + xdoc.Document.Sections[0].Margins.Right;
                             xdoc.Document.Sections[0].Page.Height = image.Size.Height + xdoc.Document.Sections[0].Margins.Top + xdoc.Document.Sections[0].Margins.Bottom;
                             xdoc.ExportToPdf(ms);
+                            ms.Seek(0, SeekOrigin.Begin);
                             return ms;
                         }
                     case 4:
@@ -1144,6 +1147,7 @@ namespace MultiDocumentViewer
                             MemoryStream ms = new MemoryStream();
                             spreadsheetControl1.LoadDocument(fileName);
                             spreadsheetControl1.ExportToPdf(ms);
+                            ms.Seek(0, SeekOrigin.Begin);
                             return ms;
                         }
                         catch (Exception e)
@@ -1681,6 +1685,7 @@ namespace MultiDocumentViewer
                         richEditControl1.Document.Sections[0].Page.Landscape = LandScape;
                         Stream m = new MemoryStream();
                         richEditControl1.ExportToPdf(m);
+                        m.Seek(0, SeekOrigin.Begin);
                         pdfViewer1.LoadDocument(m);
                         break;
                     case 2:
@@ -2297,8 +2302,8 @@ namespace MultiDocumentViewer
                         case (1):
                             ViewType = 1;
                             MemoryStream ms1 = new MemoryStream();
-                            // The stream is not rewound here.
                             ms1.Write(contentBytes, 0, contentBytes.Length);
+                            ms1.Seek(0, SeekOrigin.Begin);
                             try
                             {
                                 pdfViewer1.LoadDocument(ms1);
@@ -2667,6 +2672,7 @@ namespace MultiDocumentViewer
                 {
                     pdfViewer1.CloseDocument();
                     // A PDF saved into a stream must be read from the start for loading.
+                    ms1.Seek(0, SeekOrigin.Begin);
                     processor2.LoadDocument(ms1);
                     processor2.Document.Pages.RemoveAt(curPageNo);
                     MemoryStream ms2 = new MemoryStream();
