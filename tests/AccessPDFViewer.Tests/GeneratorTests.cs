@@ -84,7 +84,7 @@ namespace AccessPDFViewer.Tests
             {
                 var entry = archive.Single();
                 Assert.Equal("brief.pdf", entry.FileName);
-                Assert.True(entry.UsesEncryption);
+                Assert.Equal(EncryptionAlgorithm.WinZipAes256, entry.Encryption);
                 Assert.Throws<BadPasswordException>(() => entry.Extract(new MemoryStream()));
                 var content = new MemoryStream();
                 entry.ExtractWithPassword(content, "geheim");

@@ -37,6 +37,7 @@ namespace AccessPDFViewer.Tests
             using (var zip = ZipFile.Read(wk))
             {
                 Assert.Equal(new[] { "brief.txt", "bijlage.txt", "pagina.html" }, zip.Entries.Select(e => e.FileName));
+                Assert.All(zip.Entries, e => Assert.Equal(EncryptionAlgorithm.WinZipAes256, e.Encryption));
                 Assert.Equal("base64", Read(zip["bijlage.txt"], "pw"));
                 Assert.Equal("<p>html</p>", Read(zip["pagina.html"], "pw"));
             }
@@ -64,7 +65,7 @@ namespace AccessPDFViewer.Tests
             string wk = host.Viewer.FileTo2wk(host.PathOf("rapport.2wk"), source, "sleutel");
             Assert.Equal(host.PathOf("rapport.2wk"), wk);
             using (var zip = ZipFile.Read(wk))
-                Assert.True(zip.Entries.Single().UsesEncryption);
+                Assert.Equal(EncryptionAlgorithm.WinZipAes256, zip.Entries.Single().Encryption);
 
             string back = host.Viewer.FileFrom2wk(wk, host.PathOf("terug"), "sleutel");
             Assert.Equal("vertrouwelijk", System.IO.File.ReadAllText(back));

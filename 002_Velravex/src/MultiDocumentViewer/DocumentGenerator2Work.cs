@@ -162,6 +162,7 @@ namespace MultiDocumentViewer
                         {
                             if (!string.IsNullOrEmpty(ZipPassword))
                             {                                                                                   // Indien nodig zip encrypten.
+                                zip.Encryption = Ionic.Zip.EncryptionAlgorithm.WinZipAes256;
                                 zip.Password = ZipPassword;
                             }
                             // The zip entry takes the base name of the saved file, so "x.2wk"

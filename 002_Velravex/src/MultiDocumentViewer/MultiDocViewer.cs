@@ -1351,6 +1351,7 @@ namespace MultiDocumentViewer
             {
                 if (Path.GetExtension(pathToSafe).ToLower() == ".2wk")
                 {
+                    zipFile.Encryption = EncryptionAlgorithm.WinZipAes256;
                     zipFile.Password = velravexPassword;
                 }
  
@@ -1401,6 +1402,7 @@ namespace MultiDocumentViewer
         {
             using (ZipFile zipFile = new ZipFile())
             {
+                zipFile.Encryption = EncryptionAlgorithm.WinZipAes256;
                 zipFile.Password = velraVexPassword;
                 MemoryStream ms = new MemoryStream();
 
