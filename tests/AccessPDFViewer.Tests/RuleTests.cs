@@ -20,6 +20,8 @@ namespace AccessPDFViewer.Tests
             Assert.Equal("filename=/tmp/a#38;b#61;c.pdf&page=2", record);
             Assert.Equal("x#38;y#61;z", "x&y=z".Sanatize());
             Assert.Equal("2", record.ToValueDictionary()["page"]);
+            Assert.Equal("/tmp/a&b=c.pdf", record.ToValueDictionary()["filename"].ReplaceCharCodes());
+            Assert.Equal(new[] { "a", "b \"x;y\" c" }, ("a;rest" + Environment.NewLine + "b \"x;y\" c;d").SplitOnSemicolonCRLF());
             Assert.Equal("x", "'x'".UnQuote());
             Assert.Equal("x", "\"x\"".UnQuote());
         }
@@ -45,8 +47,9 @@ namespace AccessPDFViewer.Tests
             Assert.Equal(7, args.GetAs("bad", 7));
             Assert.Equal(1.5f, args.GetAs("zoom", 0f));
             Assert.Equal("d", args.GetAs("missing", "d"));
-            var objects = new Dictionary<string, object> { { "id", "" }, { "code", "42" } };
+            var objects = new Dictionary<string, object> { { "id", "" }, { "code", "42" }, { "leeg", DBNull.Value }, { "getal", 7 } };
             Assert.Equal(42, objects.GetAs("id,code", 0));
+            Assert.Equal(7, objects.GetAs("leeg,getal", 0));
         }
 
         [Fact]
@@ -59,6 +62,8 @@ namespace AccessPDFViewer.Tests
             Assert.Equal("abc", "abc".Splits("[", "]", out inner));
             Assert.Equal("", inner);
             Assert.Equal("png", "src=x;tag=png;base64,".Between(";tag=", ";base64"));
+            Assert.Equal("src=x;base64,", "src=x;base64,".Between(";tag=", ";base64"));
+            Assert.Equal("abc", "abc".Between("ab", "b"));
         }
 
         [Fact]
@@ -69,6 +74,8 @@ namespace AccessPDFViewer.Tests
             var gaps = Interval.ReflectIntervals(new List<Interval> { Interval.FromPositions(2, 4), Interval.FromPositions(6, 8) }, Interval.FromPositions(0, 10));
             Assert.Equal(new[] { "0-2", "4-6", "8-10" }, gaps.ConvertAll(i => i.start + "-" + i.end));
             Assert.Equal(new[] { "0-10" }, Interval.ReflectIntervals(new List<Interval>(), Interval.FromPositions(0, 10)).ConvertAll(i => i.start + "-" + i.end));
+            Assert.Equal(new[] { "0-10" }, Interval.ReflectIntervals(new List<Interval> { Interval.FromPositions(20, 30) }, Interval.FromPositions(0, 10)).ConvertAll(i => i.start + "-" + i.end));
+            Assert.Equal(new[] { "0-10" }, Interval.ReflectIntervals(new List<Interval> { Interval.FromPositions(-9, -5) }, Interval.FromPositions(0, 10)).ConvertAll(i => i.start + "-" + i.end));
             Assert.Null(Interval.Intersection(Interval.FromPositions(0, 2), Interval.FromPositions(3, 4)));
         }
 

@@ -204,10 +204,9 @@ namespace MultiDocumentViewer
                 Interval Int = Interval.Intersection(Interval.FromPositions(intervals[i - 1].end, intervals[i].start), bounds);
                 if (Int != null && Int.length > 0) result.Add(Int);
             }
-            // The leading and trailing gaps are not clipped by the intersection step and take
-            // bounds.start or bounds.end directly.
-            if (bounds.start < intervals[0].start) result.Insert(0, Interval.FromPositions(bounds.start, intervals[0].start));
-            if (bounds.end > lastPos) result.Add(Interval.FromPositions(lastPos, bounds.end));
+            // The leading and trailing gaps are clipped to the bounds as well.
+            if (bounds.start < intervals[0].start) result.Insert(0, Interval.FromPositions(bounds.start, Math.Min(intervals[0].start, bounds.end)));
+            if (bounds.end > lastPos) result.Add(Interval.FromPositions(Math.Max(lastPos, bounds.start), bounds.end));
             return result;
         }
     }

@@ -17,9 +17,7 @@ namespace MultiDocumentViewerExt
             int start = input.ToLower().IndexOf(Start.ToLower());
             int end = input.ToLower().IndexOf(End.ToLower());
 
-            // If Start is absent (-1) and End is present, start < end still holds, so the
-            // substring begins at Start.Length - 1 from position 0.
-            if (start < end)
+            if (start >= 0 && end >= start + Start.Length)
             {
                 var result = input.Substring(start + Start.Length,
                     end - start - Start.Length);
@@ -145,7 +143,7 @@ namespace MultiDocumentViewerExt
         {
             // Takes, per line, the text up to the first semicolon outside double quotes; quoted
             // runs may contain semicolons. Multiline makes ^ match at each line start.
-            Regex fileRegex = new Regex(@"^([^"";\r\n]*(?:(?:""[^""]*"")*[^""\r\n]*))", RegexOptions.Multiline);
+            Regex fileRegex = new Regex(@"^([^"";\r\n]*(?:(?:""[^""]*"")*[^"";\r\n]*))", RegexOptions.Multiline);
             MatchCollection fileMatch = fileRegex.Matches(fileContent);
             var result = new string[fileMatch.Count];
             for (int i = 0; i < fileMatch.Count; ++i)
@@ -225,12 +223,10 @@ namespace MultiDocumentViewerExt
             foreach (var key in keys)
             {
                 if (source.ContainsKey(key) &&
-                    !string.IsNullOrEmpty((string)source[key]) &&
+                    !string.IsNullOrEmpty(Convert.ToString(source[key])) &&
                     source[key] != System.DBNull.Value)
                 {
-                    // A matched value is converted with default(T), not defaultValue, as its
-                    // fallback.
-                    return ReturnType<T>(source[key], default);
+                    return ReturnType<T>(source[key], defaultValue);
                 }
             }
             return defaultValue;
@@ -324,8 +320,8 @@ namespace MultiDocumentViewerExt
         }
 
         /// <summary>
-        /// Replaces each "#n;" with the decimal text of n, not with the character n. Example:
-        /// "#38;" becomes "38".
+        /// Replaces each "#n;" with the character whose code is n, undoing Sanatize. Example:
+        /// "#38;" becomes "&amp;".
         /// </summary>
         public static string ReplaceCharCodes(this string input)
         {
@@ -336,7 +332,7 @@ namespace MultiDocumentViewerExt
             foreach (Match m in matches)
             {
                 int value = int.Parse(m.Groups[1].Value);
-                input = input.Replace(m.Value, value.ToString());
+                input = input.Replace(m.Value, ((char)value).ToString());
             }
             return input;
         }
