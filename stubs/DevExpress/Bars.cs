@@ -23,7 +23,7 @@ namespace DevExpress.XtraBars
 
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
 
-    public class BarItem
+    public class BarItem : IDisposable
     {
         public string Name { get; set; }
         public string Caption { get; set; }
@@ -33,6 +33,12 @@ namespace DevExpress.XtraBars
         public event ItemClickEventHandler ItemClick;
 
         public void PerformClick() => ItemClick?.Invoke(this, new ItemClickEventArgs(this));
+
+        public void Dispose()
+        {
+            Links.Clear();
+            ItemClick = null;
+        }
     }
 
     public class BarButtonItem : BarItem
@@ -77,9 +83,10 @@ namespace DevExpress.XtraBars
         }
     }
 
-    public class PopupMenu
+    public class PopupMenu : IDisposable
     {
         public PopupMenu(BarManager manager) { }
+        public void Dispose() => ItemLinks.Clear();
         public BarItemLinkCollection ItemLinks { get; } = new BarItemLinkCollection();
 
         public BarItemLink AddItem(BarItem item) => ItemLinks.Add(item);

@@ -85,6 +85,8 @@ namespace AccessPDFViewer.Tests
             Assert.True(host.Viewer.Save());
             using (var saved = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(png))))
                 Assert.Equal(Color.Black.ToArgb(), saved.GetPixel(150, 70).ToArgb());
+            Editor.Undo();
+            Assert.Equal(new Point(120, 10), ((BlurElement)Elements[1]).Bounds.Location);
         }
 
         [Fact]
@@ -93,12 +95,21 @@ namespace AccessPDFViewer.Tests
             host.Viewer.AddFileToList("Foto", "f", Picture("tekst.png"), "", 0, "file", 0, false, "", "readonly=false");
             host.Viewer.DoeRequestAction("f", "action=picturemenu&drawtool=2&x=30&y=30");
             var box = Editor.Controls.OfType<TextBox>().Single();
+            void Key(Keys key) => typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Editor.Controls.OfType<TextBox>().Single(), new object[] { new KeyEventArgs(key) });
             box.Text = "Let op";
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new KeyEventArgs(Keys.Return) });
+            Key(Keys.Return);
             var text = (TextElement)Elements.Single();
             Assert.Equal("Let op", text.Text);
             Assert.True(text.HitTest(new Point(32, 32)));
             Assert.False(text.HitTest(new Point(5, 5)));
+
+            host.Viewer.DoeRequestAction("f", "action=picturemenu&drawtool=7&x=32&y=32");
+            Key(Keys.Escape);
+            host.Viewer.DoeRequestAction("f", "action=picturemenu&drawtool=2&x=100&y=60");
+            Editor.Controls.OfType<TextBox>().Single().Text = "Tweede";
+            Key(Keys.Return);
+            Assert.Equal(new[] { "Let op", "Tweede" }, Elements.Cast<TextElement>().Select(t => t.Text));
+            Assert.Equal(new Point(30, 30), text.Location);
 
             host.Viewer.DoeRequestAction("f", "action=picturemenu&drawtool=6&x=0&y=0");
             Assert.True(Clipboard.ContainsImage());

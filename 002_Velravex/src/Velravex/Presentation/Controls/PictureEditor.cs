@@ -229,6 +229,10 @@ namespace Velravex.Presentation.Controls
                     using (StreamWriter sw = new StreamWriter(@"d:\2workxk\trace.log", true))
                         sw.WriteLine(ex.Message);
                 }
+                // The menu is only described, never shown, so it and its items are released here.
+                foreach (BarItemLink l in pm.ItemLinks.ToList())
+                    l.Item.Dispose();
+                pm.Dispose();
                 return;
             }
 
@@ -246,7 +250,11 @@ namespace Velravex.Presentation.Controls
                     // dragging keeps that point under the mouse.
                     selectedElement = elements.LastOrDefault(el => el.HitTest(e.Location));
                     if (selectedElement != null)
+                    {
+                        // The snapshot is taken before the move, so Undo puts the element back.
+                        SaveStateForUndo();
                         dragOffset = new Point(e.X - selectedElement.GetPosition().X, e.Y - selectedElement.GetPosition().Y);
+                    }
                     break;
                 case DrawTool.Rectangle:
                 case DrawTool.Ellipse:
@@ -263,7 +271,7 @@ namespace Velravex.Presentation.Controls
         }
         private void EditTextElement(Point location)
         {
-            var textElement = elements.OfType<TextElement>().FirstOrDefault(t => t.HitTest(location));
+            var textElement = elements.OfType<TextElement>().LastOrDefault(t => t.HitTest(location));
             if (textElement != null)
             {
                 ShowInlineTextBox(textElement.Location, textElement);
@@ -446,14 +454,15 @@ namespace Velravex.Presentation.Controls
                     else
                     {
                         Point p = PointToClient(Cursor.Position);
-                        // The preview is anchored at the start point, so dragging up or left shows
-                        // no box, unlike the committed shape.
+                        // The preview starts at the upper left corner of the dragged box, as the
+                        // committed shape does, so dragging up or left shows it too.
+                        Point o = new Point(Math.Min(arrowStart.Value.X, p.X), Math.Min(arrowStart.Value.Y, p.Y));
                         Size s = new Size(Math.Abs(arrowStart.Value.X - p.X), Math.Abs(arrowStart.Value.Y - p.Y));
                         SizeF f=new SizeF(Math.Abs(arrowStart.Value.X - p.X), Math.Abs(arrowStart.Value.Y - p.Y));
                         if (CurrentTool == DrawTool.Rectangle || CurrentTool == DrawTool.Blur)
-                            e.Graphics.DrawRectangle(pen, new Rectangle(arrowStart.Value,s ));
+                            e.Graphics.DrawRectangle(pen, new Rectangle(o, s));
                         else
-                            e.Graphics.DrawEllipse(pen, new RectangleF(arrowStart.Value, f));
+                            e.Graphics.DrawEllipse(pen, new RectangleF(o, f));
                     }
                 }
             }
@@ -538,6 +547,7 @@ namespace Velravex.Presentation.Controls
                 Controls.Remove(inlineTextBox);
                 inlineTextBox?.Dispose();
                 inlineTextBox = null;
+                editingTextElement = null;
             }
         }
         private void CommitText(Point location)
