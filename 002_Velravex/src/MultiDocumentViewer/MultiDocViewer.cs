@@ -792,6 +792,9 @@ namespace MultiDocumentViewer
                 processor.Print(settings);
             }
 
+            processor.Dispose();
+            docToPrint.Dispose();
+            docToPrint2.Dispose();
             return true;
         }
 
@@ -2448,8 +2451,8 @@ namespace MultiDocumentViewer
                     menuItem = new MenuItem();
                     menuItem.Text = "Wis pagina";
                     menuItem.Click += pdfViewer1_customItem_DeletePage_Click;
-                    // The delete entry is disabled on the last page.
-                    menuItem.Enabled = (pdfViewer1.CurrentPageNumber < pdfViewer1.PageCount);
+                    // The delete entry is disabled only when the document has a single page.
+                    menuItem.Enabled = (pdfViewer1.PageCount > 1);
                     pdfViewer1.ContextMenu.MenuItems.Add(menuItem);
                 }
 
@@ -3105,12 +3108,15 @@ namespace MultiDocumentViewer
                 index = item.Status == -1 ? GetStatusIndex(-3) : index;
             }
 
+            Font bold = null;
             if (item.Pinned)
             {
-                e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                e.Appearance.Font = bold = new Font(e.Appearance.Font, FontStyle.Bold);
             }
 
             e.Appearance.DrawString(e.Cache, ' ' + title, info.TextRect);
+            bold?.Dispose();
+            brush.Dispose();
             var image = imageList1.Images[index];
             e.Graphics.DrawImage(image, info.ImageRect);
             e.Handled = true;
