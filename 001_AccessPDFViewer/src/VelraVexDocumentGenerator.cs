@@ -100,7 +100,10 @@ namespace AccessPDFViewer {
 
             // Delete the 'Control' key, but don't throw an exception if it does not exist
             k.DeleteSubKey("Control", false);
-            k.DeleteSubKey("CodeBase", false);
+            // CodeBase was written as a value of InprocServer32, so it is removed there.
+            Microsoft.Win32.RegistryKey inprocServer32 = k.OpenSubKey("InprocServer32", true);
+            inprocServer32?.DeleteValue("CodeBase", false);
+            inprocServer32?.Close();
 
             // Finally close the main key
             k.Close();
