@@ -544,11 +544,9 @@ namespace MultiDocumentViewer
         /// </summary>
         public string TextFromPdf(string fileName)
         {
-            PdfViewer pdfView = pdfViewer1;
-            pdfView.LoadDocument(fileName);
-            pdfView.SelectAllText();
-            string xval = pdfView.GetSelectionContent().Text;
-            return xval;
+            pdfViewer1.LoadDocument(fileName);
+            pdfViewer1.SelectAllText();
+            return pdfViewer1.GetSelectionContent().Text;
         }
 
         public bool GetPinStatus(string reference, string parent = "")
@@ -969,7 +967,7 @@ namespace MultiDocumentViewer
             dg.A3 = A3;
             if (!string.IsNullOrEmpty(toolPath))
             {
-                ((DocumentGenerator2Work)dg).PdfToolPath = toolPath;
+                dg.PdfToolPath = toolPath;
             }
             return dg.GenerateDocumentDirect(html, header1, header2, footer1, footer2, filename, true);
         }
@@ -982,7 +980,7 @@ namespace MultiDocumentViewer
             dg.A3 = A3;
             if (!string.IsNullOrEmpty(clientdir))
             {
-                ((DocumentGenerator2Work)dg).PdfToolPath = clientdir;
+                dg.PdfToolPath = clientdir;
             }
             return dg.GenerateDocumentDirectStream(html, header1, header2, footer1, footer2);
         }
@@ -2501,9 +2499,8 @@ namespace MultiDocumentViewer
 
         private void pdfViewer1_customItem_Print_Click(object sender, EventArgs e)
         {
-            PdfViewer pdfViewer = pdfViewer1;
-            pdfViewer.ShowPrintStatusDialog = true;
-            pdfViewer.ShowPrintPageSetupDialog();
+            pdfViewer1.ShowPrintStatusDialog = true;
+            pdfViewer1.ShowPrintPageSetupDialog();
         }
 
         private void pdfViewer1_customItem_PageDown_Click(object sender, EventArgs e)
@@ -3312,8 +3309,7 @@ namespace MultiDocumentViewer
                 {
                     if (xm.Success)
                     {
-                        string xl = xm.Value;
-                        attach = xl.Between(";tag=", ";base64");
+                        attach = xm.Value.Between(";tag=", ";base64");
                     }
                 }
             }
@@ -3386,7 +3382,7 @@ namespace MultiDocumentViewer
 
         private void webBrowser1_customItem_Source(object sender, EventArgs e)
         {
-            OnRequestAction?.Invoke(SelectedReference.ToString(), "action=messagesource");
+            OnRequestAction?.Invoke(SelectedReference, "action=messagesource");
         }
 
         private void webBrowser1_customItem_Print(object sender, EventArgs e)
@@ -3647,7 +3643,7 @@ namespace MultiDocumentViewer
                 var handtekeningkvp = dict.FirstOrDefault(d => d.Key == "handtekening");
                 if (handtekeningkvp.Value != null && File.Exists(handtekeningkvp.Value.ToString()))
                 {
-                    dict[handtekeningkvp.Key] = new Bitmap($"{handtekeningkvp.Value.ToString()}");
+                    dict[handtekeningkvp.Key] = new Bitmap(handtekeningkvp.Value.ToString());
                 }
                 reds.LoadDocumentTemplate(TemplateFile);
                 Document document = reds.Document;

@@ -458,11 +458,10 @@ namespace Velravex.Presentation.Controls
                         // committed shape does, so dragging up or left shows it too.
                         Point o = new Point(Math.Min(arrowStart.Value.X, p.X), Math.Min(arrowStart.Value.Y, p.Y));
                         Size s = new Size(Math.Abs(arrowStart.Value.X - p.X), Math.Abs(arrowStart.Value.Y - p.Y));
-                        SizeF f=new SizeF(Math.Abs(arrowStart.Value.X - p.X), Math.Abs(arrowStart.Value.Y - p.Y));
                         if (CurrentTool == DrawTool.Rectangle || CurrentTool == DrawTool.Blur)
                             e.Graphics.DrawRectangle(pen, new Rectangle(o, s));
                         else
-                            e.Graphics.DrawEllipse(pen, new RectangleF(o, f));
+                            e.Graphics.DrawEllipse(pen, new Rectangle(o, s));
                     }
                 }
             }

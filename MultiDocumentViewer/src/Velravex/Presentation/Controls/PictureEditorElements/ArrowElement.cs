@@ -30,10 +30,7 @@ namespace Velravex.Presentation.Controls.PictureEditorElements
 
         public override bool HitTest(Point p)
         {
-            // A widened pen (Thickness + 4) makes thin arrows easier to hit; the bitmap and
-            // graphics are not used by the test.
-            using (var tempBitmap = new Bitmap(1, 1))
-            using (var tempG = Graphics.FromImage(tempBitmap))
+            // A widened pen (Thickness + 4) makes thin arrows easier to hit.
             using (var pen = new Pen(Color, Thickness + 4))
             using (var path = new GraphicsPath())
             {
