@@ -2369,7 +2369,7 @@ namespace MultiDocumentViewer
             {
                 OnPDFPageChange?.Invoke(pdfViewer1.PageCount == 0 ? 0 : pdfViewer1.CurrentPageNumber);
             }
-            catch (Exception sc3)
+            catch (Exception)
             {
 
             }
@@ -2869,7 +2869,7 @@ namespace MultiDocumentViewer
             {
                 OnPDFPageChange?.Invoke(pdfViewer1.CurrentPageNumber);
             }
-            catch (Exception s4)
+            catch (Exception)
             {
 
             }
@@ -3579,11 +3579,11 @@ namespace MultiDocumentViewer
                 if (File.Exists(fileName))
                 {
                     int iRetVal = 0;
-                    using (PdfViewer pdf1 = new PdfViewer())
+                    using (PdfViewer viewer = new PdfViewer())
                     {
-                        pdf1.LoadDocument(fileName);
-                        iRetVal = pdf1.PageCount;
-                        pdf1.CloseDocument();
+                        viewer.LoadDocument(fileName);
+                        iRetVal = viewer.PageCount;
+                        viewer.CloseDocument();
                     }
                     return iRetVal;
                 }
@@ -3599,25 +3599,25 @@ namespace MultiDocumentViewer
         public string GetPageText(string fileName, int page)
         {
             string s = string.Empty;
-            using (PdfDocumentProcessor prcdoc = new PdfDocumentProcessor())
+            using (PdfDocumentProcessor processor = new PdfDocumentProcessor())
             {
-                using (PdfViewer pdf1 = new PdfViewer())
+                using (PdfViewer viewer = new PdfViewer())
                 {
-                    prcdoc.LoadDocument(fileName);
-                    if (page > 0 && page <= prcdoc.Document.Pages.Count)
+                    processor.LoadDocument(fileName);
+                    if (page > 0 && page <= processor.Document.Pages.Count)
                     {
-                        var pdfpage = prcdoc.Document.Pages[page - 1];
-                        using (PdfDocumentProcessor document1 = new PdfDocumentProcessor())
+                        var pdfpage = processor.Document.Pages[page - 1];
+                        using (PdfDocumentProcessor pageDocument = new PdfDocumentProcessor())
                         {
-                            document1.CreateEmptyDocument();
-                            document1.Document.Pages.Add(pdfpage);
+                            pageDocument.CreateEmptyDocument();
+                            pageDocument.Document.Pages.Add(pdfpage);
                             using (MemoryStream ms = new MemoryStream())
                             {
-                                document1.SaveDocument(ms, true);
+                                pageDocument.SaveDocument(ms, true);
                                 ms.Seek(0, SeekOrigin.Begin);
-                                pdf1.LoadDocument(ms);
-                                pdf1.SelectAllText();
-                                s = pdf1.GetSelectionContent().Text;
+                                viewer.LoadDocument(ms);
+                                viewer.SelectAllText();
+                                s = viewer.GetSelectionContent().Text;
                             }
 
                         }

@@ -123,10 +123,10 @@ namespace Velravex.Presentation.Controls
                 // paint over earlier ones.
                 bool isText = (elements.LastOrDefault(el => el.HitTest(e.Location)))?.GetType() == typeof(TextElement);
                 BarItem tmpBarItem;
-                BarItemLink bix;
+                BarItemLink firstItemLink;
                 // Each item's SearchTags carries the click point as "x=..&y=.." so the chosen
                 // action can later target where the menu was opened.
-                bix = pm.AddItem(tmpBarItem = new BarButtonItem 
+                firstItemLink = pm.AddItem(tmpBarItem = new BarButtonItem 
                     { Caption = "Pijl", Tag = DrawTool.Arrow
                     , SearchTags = $"x={e.Location.X}&y={e.Location.Y}" 
                 });
@@ -207,7 +207,7 @@ namespace Velravex.Presentation.Controls
                     tmpBarItem.ItemClick += SelectCurrentTool;
                     // Inserted before the first item so "Selecteer" appears at the top of the
                     // menu.
-                    pm.InsertItem(bix, tmpBarItem);
+                    pm.InsertItem(firstItemLink, tmpBarItem);
                 }
                 // The menu is not shown here; it is described as a query string and handed to
                 // RequestMenu subscribers. Example:
